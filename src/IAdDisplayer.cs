@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// This component has no members.
+/// </summary>
+public class IAdDisplayer : MonoBehaviour {}
