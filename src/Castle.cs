@@ -580,7 +580,7 @@ public class Castle : MonoBehaviour {
 						goldGenerated.SetActive (true);
 					}
 				}
-			} else if (faction != Factions.Neutral) {
+			} else if (faction != Factions.Gray) {
 				// Gold mines should give coin every 1 sec - lower rate means better generation
 				mineTimer += Time.deltaTime;
 				// The coin interval is 1 / (mineGenRate * knightCount / 100). At the mine maximum

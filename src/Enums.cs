@@ -21,6 +21,17 @@ public enum Menus
 	Credits
 }
 
+public enum CastleTypes
+{
+	Small = 0,
+	Medium,
+	Large,
+	LargeMake,
+	MediumFortLargeMake,
+	LargeFortLargeMake,
+	Gold
+}
+
 public enum Factions
 {
 	Gray = 0,

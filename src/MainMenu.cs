@@ -39,7 +39,7 @@ public class MainMenu : MonoBehaviour {
 	public void ShowMenu(Menus menu){
 		CloseScroll ();
 		switch (menu) {
-		case Menus.Main:
+		case Menus.MainMenu:
 			nextMenu = mainMenu;
 			break;
 		case Menus.Credits:

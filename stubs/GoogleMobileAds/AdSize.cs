@@ -1,0 +1,14 @@
+// Stand-in for the Google Mobile Ads SDK (not its code): banner sizes, only the one src/ uses.
+namespace GoogleMobileAds.Api
+{
+	public sealed class AdSize
+	{
+		public static readonly AdSize SmartBanner = new AdSize("SmartBanner");
+
+		private readonly string name;
+
+		private AdSize(string name) { this.name = name; }
+
+		public override string ToString() => name;
+	}
+}
