@@ -184,9 +184,10 @@ public class AdManager : MonoBehaviour {
 		    case ShowResult.Skipped:
 		    	AdOverActions();
 		        break;
-		    // On failure the click blocker stays active and the ad counter is not reset; only
-		    // audio and the action are restored.
+		    // On failure the ad counter is not reset; the click blocker, audio and the action are
+		    // restored.
 		    case ShowResult.Failed:
+	    		clickPreventer.SetActive(false);
 	    		SoundManager.EnableAudio();
 		        rewardedAdWatched = false;
 		        nextAction();

@@ -834,9 +834,9 @@ public class Castle : MonoBehaviour {
 		if (targetCastle.faction == faction) {			// Add knight count for friendly castles
 			targetCastle.knightCount++;
 		} else {																		// Damage the castle if it's hostile
-			// Reaching a hostile castle deals the knight's damage plus 2. A cut stream arriving
-			// deals damage plus 1.
-			targetCastle.ApplyDamage (faction, knightStream.knights[0].damage + 2);
+			// Reaching a hostile castle deals the knight's damage plus 1, as a cut stream arriving
+			// does.
+			targetCastle.ApplyDamage (faction, knightStream.knights[0].damage + 1);
 		}
 		// The check follows the damage, so a castle brought to 0 or below is captured immediately.
 		if (targetCastle.knightCount < 1 && targetCastle.faction != faction) {    // If it's taken change its faction
@@ -1312,7 +1312,7 @@ public class Castle : MonoBehaviour {
 			if (Time.time - kStream.knights [i + 1].lastInvokeTime <= kStream.knights [i + 1].invokeTime) {
 				kStream.knights [i + 1].CancelInvoke ();
 				kStream.knights [i].SetupHealthBar ();
-				kStream.knights [i].ShowHealthBar (kStream.knights [i].invokeTime - (Time.time - kStream.knights [i].lastInvokeTime));
+				kStream.knights [i].ShowHealthBar (kStream.knights [i].invokeTime - (Time.time - kStream.knights [i + 1].lastInvokeTime));
 			}
 		}
 		// The sent knight slot is recycled as a fresh knight at the tail. That knight is not taken
@@ -1748,10 +1748,10 @@ public class Castle : MonoBehaviour {
 																									// So healthleft -3 would mean 2 knights gone, and an a new knight with only 1 health
 				damage = -healthLeft;
 				// Overflow example with knightMaxHealth 2: healthLeft 1 takes 4 damage and becomes
-				// -3. damage becomes 3, knightsLost is 1 + 3/2 = 2, and healthLeft becomes 3 % 2 =
-				// 1.
+				// -3. damage becomes 3, knightsLost is 1 + 3/2 = 2, and the next knight keeps
+				// 2 - 3 % 2 = 1.
 				knightsLost = 1 + Mathf.FloorToInt ((float)damage / (float)knightMaxHealth);
-				healthLeft = damage % knightMaxHealth;
+				healthLeft = knightMaxHealth - damage % knightMaxHealth;
 				knightCount -= knightsLost;
 			}
 			// The attacker earns gold per whole knight removed. Damage that only lowers healthLeft
@@ -1852,8 +1852,8 @@ public class Castle : MonoBehaviour {
 	public void IncreaseKnightCount(int amount) {
 		maxKnightCount += amount;
 		upgsPurchased [(int)UpgTypes.KnightCnt]++;
-		// Knight capacity upgrades do not raise upgCnt here; they move the castle sprite up a type
-		// instead.
+		upgCnt++;
+		// Knight capacity upgrades also move the castle sprite up a type.
 		NextCastleType ();
 		SetupUpgradeInsignia (UpgTypes.KnightCnt);
 	}

@@ -101,12 +101,11 @@ public class GameMaster : MonoBehaviour {
 						}
 					}
 
-					// Distance is reduced by this radius minus the other's radius, not their sum.
-					dist -= castle.collRadius - other_castle.collRadius;
+					// The walk runs edge to edge, so both radii are taken off.
+					dist -= castle.collRadius + other_castle.collRadius;
 					castle.otherCastles.Add(new OtherCastle(castleObjs[j], other_castle, dist, free, mountainless));
-					// Sorted after each add by descending distance, so the farthest castle comes
-					// first.
-					castle.otherCastles.Sort(delegate(OtherCastle x, OtherCastle y) { return y.distance.CompareTo(x.distance); });
+					// Sorted after each add by ascending distance, so the nearest castle comes first.
+					castle.otherCastles.Sort(delegate(OtherCastle x, OtherCastle y) { return x.distance.CompareTo(y.distance); });
 				}
 			}
 			AddCastleToLists(castle);
@@ -142,6 +141,7 @@ public class GameMaster : MonoBehaviour {
 			Settings.money = 0;
 		}
 		Settings.lastPlayedLevel = Application.loadedLevel;
+		SaveManager.SaveLastLevelInfo();
 		moneyDisplay.SetNumber(Settings.money);
 		if(!Settings.firstLevelStarted)
 		{

@@ -398,13 +398,13 @@ public class Upgrades : MonoBehaviour
 		float valOld = 0f;
 
 		// Tapping a different stage while the apply button is up hides the button. If a stage was
-		// selected, the selection moves to this one and highlights refresh.
+		// selected, the selection is cleared and highlights refresh.
 		if(applyUpgObj.activeSelf && (selectedUpg != upg))
 		{
 			applyUpgObj.SetActive(false);
 			if(selectedUpg != null)
 			{
-				selectedUpg = upg;
+				selectedUpg = null;
 				Setup();
 			}
 		}

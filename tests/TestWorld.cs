@@ -1,0 +1,43 @@
+// Test helpers: a fresh engine, settings and saves for each test (the engine is one static world, so
+// tests run one at a time).
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ChartboostSDK;
+using UnityEngine;
+using UnityEngine.Advertisements;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+static class TestWorld
+{
+	public static readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "castles-test-prefs.txt");
+	static readonly FieldInfo[] settings = typeof(Settings).GetFields(BindingFlags.Public | BindingFlags.Static);
+	static readonly object[] atStart = settings.Select(f => f.GetValue(null)).ToArray();
+
+	/// <summary>A new run of the game: nothing in the scene, settings as at start, no saves, no ads.</summary>
+	public static void Fresh()
+	{
+		Host.Reset();
+		PlayerPrefs.path = PrefsFile;
+		PlayerPrefs.DeleteAll();
+		Restart();
+		Chartboost.ResetForTest();
+		Advertisement.readyForTest = false;
+		Advertisement.resultForTest = ShowResult.Finished;
+	}
+
+	/// <summary>The static settings as a new start of the program has them (the saves stay).</summary>
+	public static void Restart()
+	{
+		for (int i = 0; i < settings.Length; i++) settings[i].SetValue(null, atStart[i]);
+		PlayerPrefs.path = PrefsFile;
+	}
+
+	public static GameObject Obj(string name, Transform parent = null)
+	{
+		var g = new GameObject(name);
+		if (parent) g.transform.parent = parent;
+		return g;
+	}
+}
