@@ -109,7 +109,7 @@ namespace UnityEngine
 		public bool orthographic { get => true; set { } }
 		float HalfWidth => size * Screen.width / Screen.height;
 
-		public static Camera main => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.tag == "MainCamera");
+		public static Camera main => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
 
 		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{

@@ -47,7 +47,7 @@ namespace UnityEngine
 			{
 				if (g.destroyed || !g.activeInHierarchy) continue;
 				if (type.IsInstanceOfType(g)) found.Add(g);
-				else found.AddRange(g.components.Where(c => !c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)));
+				else found.AddRange(g.components.Where(c => !c.destroyed && type.IsInstanceOfType(c)));
 			}
 			var result = (Object[])Array.CreateInstance(type, found.Count);
 			found.CopyTo(result);
