@@ -68,7 +68,7 @@ namespace Example
 			var text = new StringBuilder("scene " + Application.loadedLevelName + "\n");
 			foreach (Castle c in UnityEngine.Object.FindObjectsOfType(typeof(Castle)).Cast<Castle>())
 				text.AppendLine($"castle {c.transform.parent?.name ?? c.name} {c.faction}{(c.isGoldMine ? " gold mine" : "")} knights {c.knightCount} at {At(c.transform.position)}");
-			foreach (Collider2D c in UnityEngine.Object.FindObjectsOfType(typeof(Collider2D)).Cast<Collider2D>().Where(c => c.gameObject.layer == LayerMask.NameToLayer("UI")))
+			foreach (Collider2D c in UnityEngine.Object.FindObjectsOfType(typeof(Collider2D)).Cast<Collider2D>().Where(c => c.enabled && c.gameObject.layer == Build.UI))
 				text.AppendLine($"target {c.name} at {At(c.transform.position)}");
 			foreach (DisplayNumber d in UnityEngine.Object.FindObjectsOfType(typeof(DisplayNumber)).Cast<DisplayNumber>())
 				text.AppendLine($"number {(d.transform.parent ? d.transform.parent.name + "/" : "")}{d.name}: {Shown(d)}");

@@ -61,6 +61,8 @@ public class NumChangeButton : MonoBehaviour {
 		if(useRelMaxNum){
 			int relNum = 0;
 			int.TryParse(relativeNum.numText.text, out relNum);
+			// The on-screen text is the source of truth, as another button may have changed it.
+			int.TryParse(numText.text, out num);
 			// Keeps this value no higher than the partner's value plus maxNumOffset, stepping down
 			// one per frame.
 			if(num > relNum + maxNumOffset){

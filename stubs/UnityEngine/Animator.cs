@@ -40,6 +40,8 @@ namespace UnityEngine
 		static Animator() { Host.Animate += StepAll; }
 
 		public List<AnimatorClip> clips = new List<AnimatorClip>();
+		/// <summary>The controller's bools that start true.</summary>
+		public List<string> trueAtStart = new List<string>();
 		public float speed { get; set; } = 1;
 
 		readonly Dictionary<string, int> parameters = new Dictionary<string, int>();
@@ -80,7 +82,11 @@ namespace UnityEngine
 		/// <summary>Unity resets an Animator whose object is switched on again.</summary>
 		internal void SetLive(bool active)
 		{
-			if (active && !live) { parameters.Clear(); triggers.Clear(); current = null; holding = false; }
+			if (active && !live)
+			{
+				parameters.Clear(); triggers.Clear(); current = null; holding = false;
+				foreach (string name in trueAtStart) parameters[name] = 1;
+			}
 			live = active;
 		}
 
