@@ -1,0 +1,86 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+public class LooksTests
+{
+	static Touch At(TouchPhase phase, float x, float y) => new Touch(phase, new Vector2(x, y));
+
+	[Fact]
+	public void TouchesReachTheButtonUnderTheFingerAsItGrowsGlowsAndSounds()
+	{
+		TestWorld.Fresh();
+		Game.Start(0);
+		GameObject random = GameObject.Find("RandomLevel"), glow = GameObject.Find("MainMenuScript/MainPanel").transform.Find("Glow").gameObject;
+		Host.Frame(At(TouchPhase.Began, 640, 504));
+		Assert.Equal(1.2f, random.transform.localScale.x, 3);
+		Assert.True(glow.activeSelf);
+		Assert.Equal(random.transform.position, glow.transform.position);
+		Assert.True(random.GetComponent<AudioSource>().isPlaying);
+		Host.Frame(At(TouchPhase.Moved, 640, 500));
+		Host.Frame(At(TouchPhase.Moved, 640, 432));
+		Assert.Equal(1f, random.transform.localScale.x, 3);
+		Assert.Equal(GameObject.Find("Levels").transform.position, glow.transform.position);
+		Host.Frame(At(TouchPhase.Moved, 100, 600));
+		Assert.False(glow.activeSelf);
+		Host.Frame(At(TouchPhase.Ended, 100, 600));
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void DisplayNumberDrawsDigitsMinusForZeroAndFractions()
+	{
+		TestWorld.Fresh();
+		DisplayNumber display = Build.Number("Number", null);
+		display.SetNumber(305);
+		Assert.Equal("305", Game.Shown(display));
+		display.SetNumber(7);
+		Host.Frame();
+		Assert.Equal("7", Game.Shown(display));
+		display.SetNumber(0);
+		Assert.Equal("-", Game.Shown(display));
+		display.SetNumberSlashNumber(3, 12);
+		Host.Frame();
+		Assert.Equal("3/12", Game.Shown(display));
+	}
+
+	[Fact]
+	public void CountdownCallsItsReceiverAtZero()
+	{
+		TestWorld.Fresh();
+		GameObject receiver = TestWorld.Obj("receiver");
+		GameObject closed = TestWorld.Obj("closed", receiver.transform);
+		receiver.AddComponent<DeactivateObjsOnClick>().objsToDeactivate = new[] { closed };
+		GameObject text = TestWorld.Obj("Countdown");
+		text.SetActive(false);
+		text.AddComponent<GUIText>();
+		Countdown countdown = text.AddComponent<Countdown>();
+		countdown.startSeconds = 3;
+		countdown.receiverObj = receiver;
+		countdown.receiverFunc = "OnTouchEnded";
+		text.SetActive(true);
+		Assert.Equal("3", text.GetComponent<GUIText>().text);
+		Game.Wait(2.1f);
+		Assert.Equal("1", text.GetComponent<GUIText>().text);
+		Assert.True(closed.activeSelf);
+		Game.Wait(1);
+		Assert.Equal("0", text.GetComponent<GUIText>().text);
+		Assert.False(closed.activeSelf);
+	}
+
+	[Fact]
+	public void PlacementFollowsTheScreenAndTheCamera()
+	{
+		TestWorld.Fresh();
+		Game.Start(3);
+		Vector3 back = Camera.main.WorldToScreenPoint(GameObject.Find("Back").transform.position);
+		Assert.Equal((72, 677), (Mathf.RoundToInt(back.x), Mathf.RoundToInt(back.y)));
+		Transform placeholder = GameObject.Find("AdPlaceholder").transform;
+		Assert.Equal(new Vector3(-Camera.main.orthographicSize * 16 / 9, -Camera.main.orthographicSize, 0), placeholder.position);
+		Assert.Equal(10f / 720 * 90, placeholder.localScale.y, 4);
+		Transform cloud = GameObject.Find("Cloud1").transform;
+		float x = cloud.position.x;
+		Game.Wait(1);
+		Assert.Equal(x + 30 * 0.01f, cloud.position.x, 3);
+	}
+}
