@@ -111,7 +111,8 @@ namespace Example
 			blocker.transform.localPosition = new Vector3(0, 0, -5);
 			ads.Add<AdManager>(a => a.clickPreventer = blocker);
 			g.Child("TouchManager").Add<TouchManager>(t => t.hitLayers = 1 << Example.Build.UI);
-			Example.Build.Sound("Music", g.transform, PlaySound.SoundType.Music, 60).playOnStart = true;
+			PlaySound music = Example.Build.Sound("Music", g.transform, PlaySound.SoundType.Music, 60);
+			music.playOnStart = music.playAfterMute = music.loop = true;
 			PlaySound stream = Example.Build.Sound("StreamSound", g.transform, PlaySound.SoundType.Sound, 5);
 			stream.gameObject.Add<StreamSound>(s => s.playSound = stream);
 			return g;
