@@ -10,7 +10,10 @@ namespace UnityEngine
 	{
 		internal static readonly List<Collider2D> all = new List<Collider2D>();
 		[SerializeField] Vector2 shift;
-		public Vector2 offset { get => shift; set => shift = value; }
+		public Vector2 offset { get => shift; set { shift = value; stamp = -1; } }
+		Vector2[] outline;
+		Vector2 lo, hi;
+		int stamp = -1;
 
 		protected Collider2D() { all.Add(this); }
 
@@ -18,6 +21,26 @@ namespace UnityEngine
 
 		/// <summary>The distance along the ray at which it first meets this collider, or -1.</summary>
 		internal abstract float Cast(Vector2 origin, Vector2 direction, float distance);
+
+		/// <summary>The outline in the collider's own space (box and polygon).</summary>
+		internal virtual Vector2[] LocalOutline() => null;
+		internal void Reshaped() => stamp = -1;
+
+		/// <summary>Casts against the world outline, which is kept (with its bounds, for a quick miss) until
+		/// a transform or this collider changes.</summary>
+		internal float CastOutline(Vector2 origin, Vector2 direction, float distance)
+		{
+			if (stamp != Transform.moves || outline == null)
+			{
+				outline = LocalOutline().Select(World).ToArray();
+				lo = hi = outline.Length > 0 ? outline[0] : Vector2.zero;
+				foreach (Vector2 p in outline) { lo = new Vector2(Math.Min(lo.x, p.x), Math.Min(lo.y, p.y)); hi = new Vector2(Math.Max(hi.x, p.x), Math.Max(hi.y, p.y)); }
+				stamp = Transform.moves;
+			}
+			Vector2 end = origin + direction * distance;
+			if (outline.Length < 3 || Math.Max(origin.x, end.x) < lo.x || Math.Min(origin.x, end.x) > hi.x || Math.Max(origin.y, end.y) < lo.y || Math.Min(origin.y, end.y) > hi.y) return -1;
+			return CastPolygon(outline, origin, direction, distance);
+		}
 
 		/// <summary>Ray against a closed polygon in world space; 0 when the ray starts inside.</summary>
 		internal static float CastPolygon(Vector2[] poly, Vector2 origin, Vector2 direction, float distance)
@@ -44,13 +67,15 @@ namespace UnityEngine
 	public class BoxCollider2D : Collider2D
 	{
 		[SerializeField] Vector2 extent = Vector2.one;
-		public Vector2 size { get => extent; set => extent = value; }
+		public Vector2 size { get => extent; set { extent = value; Reshaped(); } }
 
-		internal override float Cast(Vector2 origin, Vector2 direction, float distance)
+		internal override Vector2[] LocalOutline()
 		{
 			Vector2 h = extent / 2;
-			return CastPolygon(new[] { World(new Vector2(-h.x, -h.y)), World(new Vector2(h.x, -h.y)), World(new Vector2(h.x, h.y)), World(new Vector2(-h.x, h.y)) }, origin, direction, distance);
+			return new[] { new Vector2(-h.x, -h.y), new Vector2(h.x, -h.y), new Vector2(h.x, h.y), new Vector2(-h.x, h.y) };
 		}
+
+		internal override float Cast(Vector2 origin, Vector2 direction, float distance) => CastOutline(origin, direction, distance);
 	}
 
 	public class CircleCollider2D : Collider2D
@@ -76,11 +101,11 @@ namespace UnityEngine
 	{
 		[SerializeField] Vector2[] points = new Vector2[0];
 		public int pathCount => 1;
-		public void SetPath(int index, Vector2[] path) => points = (Vector2[])path.Clone();
+		public void SetPath(int index, Vector2[] path) { points = (Vector2[])path.Clone(); Reshaped(); }
 		public Vector2[] GetPath(int index) => (Vector2[])points.Clone();
 
-		internal override float Cast(Vector2 origin, Vector2 direction, float distance) =>
-			points.Length < 3 ? -1 : CastPolygon(points.Select(World).ToArray(), origin, direction, distance);
+		internal override Vector2[] LocalOutline() => points;
+		internal override float Cast(Vector2 origin, Vector2 direction, float distance) => CastOutline(origin, direction, distance);
 	}
 
 	public struct RaycastHit2D
@@ -104,9 +129,9 @@ namespace UnityEngine
 			Vector2 dir = direction.normalized;
 			float reach = float.IsInfinity(distance) ? 1e6f : distance;
 			var hits = new List<RaycastHit2D>();
-			foreach (Collider2D c in Collider2D.all.ToArray())
+			foreach (Collider2D c in Collider2D.all)
 			{
-				if (c.gameObject == null || !c.enabled || !c.gameObject.activeInHierarchy || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+				if (c.gameObject == null || (layerMask & (1 << c.gameObject.layer)) == 0 || !c.enabled || !c.gameObject.activeInHierarchy) continue;
 				float t = c.Cast(origin, dir, dir == Vector2.zero ? 0 : reach);
 				if (t >= 0) hits.Add(new RaycastHit2D { collider = c, distance = t, point = origin + dir * t });
 			}

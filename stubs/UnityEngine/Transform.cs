@@ -11,23 +11,25 @@ namespace UnityEngine
 		Quaternion localRot = Quaternion.identity;
 		Vector3? eulerHint;
 		Transform parentTransform;
+		/// <summary>Counts every change of any transform, so colliders know when to recompute their outline.</summary>
+		internal static int moves;
 		internal readonly List<Transform> children = new List<Transform>();
 
-		public Vector3 localPosition { get => localPos; set => localPos = value; }
-		public Quaternion localRotation { get => localRot; set { localRot = value; eulerHint = null; } }
-		public Vector3 localScale { get => scale; set => scale = value; }
+		public Vector3 localPosition { get => localPos; set { localPos = value; moves++; } }
+		public Quaternion localRotation { get => localRot; set { localRot = value; eulerHint = null; moves++; } }
+		public Vector3 localScale { get => scale; set { scale = value; moves++; } }
 
 		/// <summary>As Unity does, the angles last set are given back (in 0..360).</summary>
 		public Vector3 localEulerAngles
 		{
 			get { if (!eulerHint.HasValue) return localRot.eulerAngles; Vector3 e = eulerHint.Value; return new Vector3(Mathf.Repeat(e.x, 360), Mathf.Repeat(e.y, 360), Mathf.Repeat(e.z, 360)); }
-			set { localRot = Quaternion.Euler(value); eulerHint = value; }
+			set { localRot = Quaternion.Euler(value); eulerHint = value; moves++; }
 		}
 
 		public Vector3 position
 		{
 			get => parentTransform == null ? localPos : parentTransform.TransformPoint(localPos);
-			set => localPos = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
+			set { localPos = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); moves++; }
 		}
 
 		public Quaternion rotation
@@ -81,6 +83,7 @@ namespace UnityEngine
 				rotation = r;
 				Vector3 ps = value == null ? Vector3.one : value.lossyScale;
 				scale = new Vector3(Div(s.x, ps.x), Div(s.y, ps.y), Div(s.z, ps.z));
+				moves++;
 				Host.Refresh(gameObject);
 			}
 		}
@@ -92,11 +95,12 @@ namespace UnityEngine
 			parentTransform?.children.Remove(this);
 			parentTransform = value;
 			value?.children.Add(this);
+			moves++;
 		}
 
 		internal void CopyLocal(Transform from, Transform newParent)
 		{
-			localPos = from.localPos; localRot = from.localRot; scale = from.scale; eulerHint = from.eulerHint;
+			localPos = from.localPos; localRot = from.localRot; scale = from.scale; eulerHint = from.eulerHint; moves++;
 			SetParentRaw(newParent);
 		}
 
