@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+
+public class BattleTests
+{
+	/// <summary>BaseScene building the random level of this seed, as a replay does.</summary>
+	static Castle[] Level(int seed)
+	{
+		TestWorld.Fresh();
+		Settings.firstLevelStarted = true;
+		Settings.replayLevel = true;
+		Settings.levelSeed = seed;
+		Game.Start(2);
+		return Castles();
+	}
+
+	static Castle[] Castles() => Object.FindObjectsOfType(typeof(Castle)).Cast<Castle>().OrderBy(c => c.transform.parent.name).ToArray();
+
+	/// <summary>Castles of the example's prefab at the given places, then the GameMaster that links them.</summary>
+	static Castle[] Arena(params (Factions faction, float x, float y)[] places)
+	{
+		TestWorld.Fresh();
+		Settings.firstLevelStarted = true;
+		Prefabs.Build();
+		LevelGenerator generator = Prefabs.Generator.GetComponent<LevelGenerator>();
+		Prefabs.Place(Prefabs.NeedsToBeInEveryScene);
+		Castle[] castles = places.Select((p, i) =>
+		{
+			GameObject root = Object.Instantiate(generator.castlePrefab, new Vector3(p.x, p.y, 0), Quaternion.identity);
+			root.name = "Castle" + i;
+			Castle castle = root.transform.Find("castle").GetComponent<Castle>();
+			castle.faction = p.faction;
+			return castle;
+		}).ToArray();
+		Object.Instantiate(generator.gameMasterPrefab).name = "GameMaster";
+		Host.Frame();
+		return castles;
+	}
+
+	static OtherCastle Link(Castle from, Castle to) => from.otherCastles.Single(o => o.castle == to);
+
+	static Vector3 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
+
+	static void DragBetween(Vector3 from, Vector3 to)
+	{
+		Vector3 a = Screen(from), b = Screen(to);
+		Game.Drag(a.x, a.y, b.x, b.y);
+	}
+
+	static void TapAt(Vector3 world)
+	{
+		Vector3 p = Screen(world);
+		Game.Tap(p.x, p.y);
+	}
+
+	[Fact]
+	public void ASeedBuildsTheSameConnectedMapWithOneCastlePerFaction()
+	{
+		Castle[] castles = Level(42);
+		string map = string.Join(";", castles.Select(c => $"{c.faction}{c.isGoldMine}{c.transform.position}"));
+		Assert.Equal(1, castles.Count(c => c.faction == Factions.Green));
+		int ais = castles.Select(c => c.faction).Distinct().Count(f => f != Factions.Green && f != Factions.Gray);
+		Assert.Equal(ais, Object.FindObjectsOfType(typeof(AI)).Length);
+		Assert.Contains(castles, c => c.isGoldMine);
+		var reached = new HashSet<Castle> { castles[0] };
+		for (int i = 0; i < castles.Length; i++)
+			foreach (Castle c in reached.ToArray()) reached.UnionWith(c.otherCastles.Where(o => o.canWalk).Select(o => o.castle));
+		Assert.Equal(castles.Length, reached.Count);
+
+		Castle[] again = Level(42);
+		Assert.Equal(map, string.Join(";", again.Select(c => $"{c.faction}{c.isGoldMine}{c.transform.position}")));
+	}
+
+	[Fact]
+	public void GameMasterLinksCastlesByTheirWayAndSight()
+	{
+		Castle[] c = Arena((Factions.Green, -4, 2), (Factions.Gray, 4, 2), (Factions.Gray, -4, -2), (Factions.Gray, 4, -2));
+		Assert.Equal(3, c[0].otherCastles.Count);
+		Assert.True(Link(c[0], c[3]).canWalk);
+		Assert.Equal(new[] { c[1], c[2], c[3] }.OrderBy(o => Vector2.Distance(o.transform.position, c[0].transform.position)), c[0].otherCastles.Select(o => o.castle));
+		Assert.Equal(new[] { c[0] }, GameMaster.instance.GetFactionCastles(Factions.Green));
+		Assert.Equal(3, GameMaster.instance.GetFactionCastles(Factions.Gray).Count);
+
+		Object.Destroy(GameObject.Find("GameMaster"));
+		GameObject wall = Build.Obj("Wall", null, 0, 2);
+		wall.layer = LayerMask.NameToLayer("Obstacle");
+		wall.AddComponent<BoxCollider2D>();
+		GameObject peak = Build.Obj("Peak", null, -4, 0);
+		peak.layer = LayerMask.NameToLayer("Mountain");
+		peak.AddComponent<BoxCollider2D>();
+		Host.Frame();
+		foreach (Castle castle in c) castle.otherCastles.Clear();
+		Object.Instantiate(Prefabs.Generator.GetComponent<LevelGenerator>().gameMasterPrefab).name = "GameMaster";
+		Assert.False(Link(c[0], c[1]).canWalk);
+		Assert.True(Link(c[0], c[1]).canShoot);
+		Assert.False(Link(c[0], c[2]).canShoot);
+		Assert.True(Link(c[2], c[3]).canWalk);
+	}
+
+	[Fact]
+	public void ADragSendsKnightsThatCaptureTheTargetUnlessAnObstacleBlocksTheWay()
+	{
+		Castle[] c = Arena((Factions.Green, -3, 1), (Factions.Gray, 3, 1), (Factions.Gray, -3, -3));
+		GameObject wall = Build.Obj("Wall", null, -3, -1);
+		wall.layer = LayerMask.NameToLayer("Obstacle");
+		wall.AddComponent<BoxCollider2D>().size = new Vector2(2, 0.5f);
+		Game.Wait(1);
+		c[0].knightCount = 40;
+		c[1].knightCount = 5;
+		c[2].knightCount = 5;
+
+		DragBetween(c[0].transform.position, c[2].transform.position);
+		Assert.Empty(c[0].knightStreams);
+		GameObject info = GameObject.Find("InfoBox(Clone)");
+		Assert.Equal(-0.75f, info.transform.position.y, 2);
+
+		DragBetween(c[0].transform.position, c[1].transform.position);
+		KnightStream stream = Assert.Single(c[0].knightStreams);
+		Assert.Same(c[1], stream.targetCastle);
+		Game.Wait(20);
+		Assert.True(stream.targetReached);
+		Assert.InRange(c[1].knightCount, 1, 14);
+		for (int i = 0; i < 40 && c[1].faction != Factions.Green; i++) Game.Wait(1);
+		Assert.Equal(Factions.Green, c[1].faction);
+		Assert.Contains(c[1], GameMaster.instance.GetFactionCastles(Factions.Green));
+	}
+
+	[Fact]
+	public void ASwipeAcrossAGreenStreamSendsThePartBehindHomeAndThePartAheadOn()
+	{
+		Castle[] c = Arena((Factions.Green, -4, 0), (Factions.Gray, 4, 0));
+		Game.Wait(1);
+		c[0].knightCount = 40;
+		c[1].knightCount = 50;
+		DragBetween(c[0].transform.position, c[1].transform.position);
+		KnightStream stream = c[0].knightStreams[0];
+		Game.Wait(10);
+		int sent = stream.knights.Count;
+		Vector3 middle = stream.knights[sent / 2].transform.position;
+		DragBetween(middle + Vector3.up, middle - Vector3.up);
+
+		Assert.Empty(c[0].knightStreams);
+		Assert.Equal(KnightStreamModes.Cutted, stream.mode);
+		KnightStream home = GameObject.Find("KnightStreamStart").GetComponent<KnightStream>();
+		Assert.Equal(sent, stream.knights.Count + home.knights.Count);
+		Assert.InRange(stream.knights.Count, 1, sent - 1);
+		Knight[] returning = home.knights.ToArray();
+		int target = c[1].knightCount, lowest = target;
+		for (int i = 0; i < 30; i++)
+		{
+			Game.Wait(0.5f);
+			lowest = System.Math.Min(lowest, c[1].knightCount);
+		}
+		Assert.False(home);
+		Assert.All(returning, k => Assert.False(k.gameObject.activeSelf));
+		Assert.True(lowest < target);
+	}
+}
