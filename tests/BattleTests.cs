@@ -36,7 +36,6 @@ public class BattleTests
 			return castle;
 		}).ToArray();
 		Object.Instantiate(generator.gameMasterPrefab).name = "GameMaster";
-		Host.Frame();
 		return castles;
 	}
 
@@ -78,6 +77,7 @@ public class BattleTests
 	public void GameMasterLinksCastlesByTheirWayAndSight()
 	{
 		Castle[] c = Arena((Factions.Green, -4, 2), (Factions.Gray, 4, 2), (Factions.Gray, -4, -2), (Factions.Gray, 4, -2));
+		Host.Frame();
 		Assert.Equal(3, c[0].otherCastles.Count);
 		Assert.True(Link(c[0], c[3]).canWalk);
 		Assert.Equal(new[] { c[1], c[2], c[3] }.OrderBy(o => Vector2.Distance(o.transform.position, c[0].transform.position)), c[0].otherCastles.Select(o => o.castle));
@@ -157,5 +157,78 @@ public class BattleTests
 		Assert.False(home);
 		Assert.All(returning, k => Assert.False(k.gameObject.activeSelf));
 		Assert.True(lowest < target);
+	}
+
+	[Fact]
+	public void CastlesBreedToTheirCapAndPayGoldAndMinesPayTheirOwner()
+	{
+		Castle[] c = Arena((Factions.Green, -4, 0), (Factions.Green, 4, 0), (Factions.Red, 0, 3));
+		c[1].isGoldMine = true;
+		c[1].castleTypeIndex = c[1].startCastleType = (int)CastleTypes.Gold;
+		Game.Wait(1);
+		c[0].knightCount = 48;
+		c[1].knightCount = 100;
+		Game.Wait(3.8f);
+		Assert.Equal(50, c[0].knightCount);
+		Assert.Equal(100, c[1].knightCount);
+		// The mine pays 1 every 1 / (1 * 100 / 100) s: 3 or 4 so far; the castle's first 5 s tick adds 1.
+		Assert.InRange(Settings.money, 3, 4);
+		Game.Wait(0.4f);
+		Assert.InRange(Settings.money, 5, 6);
+		Assert.Contains(Object.FindObjectsOfType(typeof(GoldGenerated)).Cast<GoldGenerated>(), g => g.numbers[0].activeSelf);
+		Assert.Equal(1, GameMaster.instance.GetMoney(Factions.Red));
+		Assert.Equal(Settings.money.ToString(), Game.Shown(GameObject.Find("GameMaster/Money/DisplayNumber").GetComponent<DisplayNumber>()));
+
+		GameObject mine = Build.Obj("Mine", null);
+		mine.AddComponent<Mine>().generationRate = 4;
+		mine.GetComponent<Mine>().faction = Factions.Red;
+		Game.Wait(1);
+		Assert.InRange(GameMaster.instance.GetMoney(Factions.Red), 13, 17);
+	}
+
+	[Fact]
+	public void ArchersShootEnemyKnightsInRange()
+	{
+		Castle[] c = Arena((Factions.Green, -2, 0), (Factions.Red, 3, 0));
+		Game.Wait(1);
+		c[0].AddArcher();
+		c[1].knightCount = 50;
+		c[1].CreateKnightStream(c[0].gameObject);
+		KnightStream stream = c[1].knightStreams[0];
+		bool shot = false;
+		for (int i = 0; i < 150; i++)
+		{
+			Game.Wait(0.1f);
+			shot |= Object.FindObjectsOfType(typeof(Arrow)).Length > 0;
+		}
+		Assert.True(shot);
+		// Three 5 s ticks of the castle's own gold; each kill by an arrow pays one more.
+		Assert.True(Settings.money > 3);
+	}
+
+	[Fact]
+	public void AFirstTapOnAnUpgradeShowsItsEffectAndASecondTapBuysIt()
+	{
+		Castle[] c = Arena((Factions.Green, -3, 0), (Factions.Gray, 3, 0));
+		Game.Wait(1);
+		GameMaster.instance.AddMoney(Factions.Green, 25 - Settings.money);
+		TapAt(c[0].transform.position);
+		GameObject panel = GameObject.Find("GameMaster/Upgrades");
+		Assert.NotNull(panel);
+		Transform Stage(string name) => panel.transform.Find(name + "/" + name + "1");
+		Assert.Equal("10", Game.Shown(panel.transform.Find("KnightCnt/PriceBox/DisplayNumber").GetComponent<DisplayNumber>()));
+		Assert.True(panel.transform.Find("ArcherDmg/Gray").gameObject.activeSelf);
+
+		TapAt(Stage("ArcherRng").position);
+		Assert.True(c[0].nextRangeCircle.activeSelf);
+		Assert.Equal(25, Settings.money);
+		TapAt(Stage("KnightCnt").position);
+		Assert.Contains("75", GameObject.Find("GameMaster/Upgrades/InfoText2").GetComponent<GUIText>().text);
+		Assert.Equal(50, c[0].maxKnightCount);
+		TapAt(Stage("KnightCnt").position);
+		Assert.Equal(15, Settings.money);
+		Assert.Equal(75, c[0].maxKnightCount);
+		Assert.True(c[0].castleTypes[1].activeSelf);
+		Assert.Equal("20", Game.Shown(panel.transform.Find("KnightCnt/PriceBox/DisplayNumber").GetComponent<DisplayNumber>()));
 	}
 }
