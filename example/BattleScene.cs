@@ -210,7 +210,7 @@ namespace Example
 
 			GameObject goldMineInfo = Art("GoldMineInfo", t).At(-3).Inactive();
 			Click<CallFuncOnClick>("GoldMineInfoOK", goldMineInfo.transform, 0, -3, c => { c.receiverObj = gm; c.receiverFunc = "HideGoldMineInfo"; });
-			RewardedAd offer = MenuScenes.FreeGoldOffer(t).GetComponent<RewardedAd>();
+			RewardedAd offer = MenuScenes.FreeGoldOffer(t, 6.2f).GetComponent<RewardedAd>();
 
 			BuildTouchManager(t, upgrades.gameObject);
 			foreach (Factions f in new[] { Factions.Red, Factions.Blue, Factions.Purple, Factions.Yellow })

@@ -103,7 +103,7 @@ public class BattleTests
 	[Fact]
 	public void ADragSendsKnightsThatCaptureTheTargetUnlessAnObstacleBlocksTheWay()
 	{
-		Castle[] c = Arena((Factions.Green, -3, 1), (Factions.Gray, 3, 1), (Factions.Gray, -3, -3));
+		Castle[] c = Arena((Factions.Green, -3, 1), (Factions.Gray, 3, 1), (Factions.Gray, -3, -3), (Factions.Red, 7, -4));
 		GameObject wall = Build.Obj("Wall", null, -3, -1);
 		wall.layer = LayerMask.NameToLayer("Obstacle");
 		wall.AddComponent<BoxCollider2D>().size = new Vector2(2, 0.5f);
@@ -131,7 +131,7 @@ public class BattleTests
 	[Fact]
 	public void ASwipeAcrossAGreenStreamSendsThePartBehindHomeAndThePartAheadOn()
 	{
-		Castle[] c = Arena((Factions.Green, -4, 0), (Factions.Gray, 4, 0));
+		Castle[] c = Arena((Factions.Green, -4, 0), (Factions.Gray, 4, 0), (Factions.Red, 7, -4));
 		Game.Wait(1);
 		c[0].knightCount = 40;
 		c[1].knightCount = 50;
@@ -209,7 +209,7 @@ public class BattleTests
 	[Fact]
 	public void AFirstTapOnAnUpgradeShowsItsEffectAndASecondTapBuysIt()
 	{
-		Castle[] c = Arena((Factions.Green, -3, 0), (Factions.Gray, 3, 0));
+		Castle[] c = Arena((Factions.Green, -3, 0), (Factions.Gray, 3, 0), (Factions.Red, 7, -4));
 		Game.Wait(1);
 		GameMaster.instance.AddMoney(Factions.Green, 25 - Settings.money);
 		TapAt(c[0].transform.position);
@@ -230,5 +230,101 @@ public class BattleTests
 		Assert.Equal(75, c[0].maxKnightCount);
 		Assert.True(c[0].castleTypes[1].activeSelf);
 		Assert.Equal("20", Game.Shown(panel.transform.Find("KnightCnt/PriceBox/DisplayNumber").GetComponent<DisplayNumber>()));
+	}
+
+	[Fact]
+	public void TheAIAttacksAndBuysUpgradesOnItsOwn()
+	{
+		Castle[] c = Arena((Factions.Red, -3, 0), (Factions.Gray, 3, 0), (Factions.Green, -7, 4));
+		Object.Instantiate(Prefabs.Generator.GetComponent<LevelGenerator>().aiPrefab).GetComponent<AI>().faction = Factions.Red;
+		Game.Wait(1);
+		c[0].knightCount = c[2].knightCount = 50;
+		c[1].knightCount = 3;
+		GameMaster.instance.AddMoney(Factions.Red, 100);
+		Game.Wait(4);
+		Assert.NotEmpty(c[0].knightStreams);
+		Assert.True(GameMaster.instance.GetMoney(Factions.Red) < 100);
+		Assert.True(c[0].upgCnt > 0);
+		for (int i = 0; i < 40 && c[1].faction == Factions.Gray; i++) Game.Wait(1);
+		Assert.Equal(Factions.Red, c[1].faction);
+	}
+
+	static Castle[] CustomLevel(int seed)
+	{
+		TestWorld.Fresh();
+		Settings.firstLevelStarted = true;
+		Settings.customLevel = true;
+		(Settings.numOfCastles, Settings.numOfAIs, Settings.numOfGoldMines, Settings.levelSeed) = (2, 1, 0, seed);
+		Game.Start(2);
+		// The computer opponent stays still, so the fight is the test's own.
+		Object.Destroy(Object.FindObjectOfType<AI>().gameObject);
+		return Castles();
+	}
+
+	static ResultMenu WaitForResult()
+	{
+		for (int i = 0; i < 120 && !Object.FindObjectOfType<ResultMenu>(); i++) Game.Wait(1);
+		Game.Wait(2);
+		return Object.FindObjectOfType<ResultMenu>();
+	}
+
+	static void TapButton(string name) => TapAt(GameObject.Find("GameMaster/ResultMenu/" + name).transform.position);
+
+	[Fact]
+	public void CapturingEveryEnemyWinsAndLosingTheLastGreenCastleLoses()
+	{
+		Castle[] c = CustomLevel(11);
+		Castle green = c.Single(k => k.faction == Factions.Green), red = c.Single(k => k.faction == Factions.Red);
+		string map = string.Join(";", c.Select(k => k.transform.position));
+		Game.Wait(1);
+		green.knightCount = 50;
+		red.knightCount = 1;
+		DragBetween(green.transform.position, red.transform.position);
+		for (int i = 0; i < 60 && !GameMaster.instance.squire.activeSelf; i++) Game.Wait(1);
+		Assert.True(Settings.gamePaused);
+		Assert.Contains(GameMaster.instance.fireworks, f => f.activeSelf);
+		ResultMenu result = WaitForResult();
+		Assert.True(result.playerWin);
+		Assert.True(result.victory.activeSelf);
+		Assert.True(result.replayButton.activeSelf && result.nextLevelBtn.activeSelf);
+
+		TapButton("Replay");
+		c = Castles();
+		Assert.Equal(map, string.Join(";", c.Select(k => k.transform.position)));
+		green = c.Single(k => k.faction == Factions.Green);
+		red = c.Single(k => k.faction == Factions.Red);
+		Game.Wait(1);
+		green.knightCount = 1;
+		red.knightCount = 50;
+		red.CreateKnightStream(green.gameObject);
+		result = WaitForResult();
+		Assert.False(result.playerWin);
+		Assert.True(result.defeat.activeSelf);
+		Assert.True(result.restartArrow.activeSelf && result.nextLevelBtn.activeSelf);
+		Assert.False(result.replayButton.activeSelf);
+		int seed = Settings.levelSeed;
+		TapButton("Next");
+		Assert.Equal("BaseScene", Application.loadedLevelName);
+		Assert.NotEqual(seed, Settings.levelSeed);
+	}
+
+	[Fact]
+	public void ThePauseButtonPausesUnlessAPopUpHoldsThePause()
+	{
+		Castle[] c = Arena((Factions.Green, -3, 0), (Factions.Gray, 3, 0), (Factions.Red, 7, -4));
+		Game.Wait(1);
+		Game.Tap(1230, 677);
+		Assert.True(Settings.gamePaused && Settings.pauseMenuOpen);
+		int knights = c[0].knightCount;
+		Game.Wait(3);
+		Assert.Equal(knights, c[0].knightCount);
+		TapAt(GameObject.Find("GameMaster/PauseMenu/RoundButtons/Resume").transform.position);
+		Assert.False(Settings.gamePaused || Settings.pauseMenuOpen);
+
+		Game.Tap(1230, 677);
+		Settings.doNotUnpause = true;
+		Game.Tap(1230, 677);
+		Assert.False(Settings.pauseMenuOpen);
+		Assert.True(Settings.gamePaused);
 	}
 }
