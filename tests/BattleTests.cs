@@ -59,6 +59,9 @@ public class BattleTests
 	public void ASeedBuildsTheSameConnectedMapWithOneCastlePerFaction()
 	{
 		Castle[] castles = Level(42);
+		Game.Wait(0.1f);
+		Assert.NotNull(GameObject.Find("Stream"));
+		Assert.True(GameObject.Find("NeedsToBeInEveryScene/StreamSound").GetComponent<AudioSource>().isPlaying);
 		string map = string.Join(";", castles.Select(c => $"{c.faction}{c.isGoldMine}{c.transform.position}"));
 		Assert.Equal(1, castles.Count(c => c.faction == Factions.Green));
 		int ais = castles.Select(c => c.faction).Distinct().Count(f => f != Factions.Green && f != Factions.Gray);
@@ -69,7 +72,16 @@ public class BattleTests
 			foreach (Castle c in reached.ToArray()) reached.UnionWith(c.otherCastles.Where(o => o.canWalk).Select(o => o.castle));
 		Assert.Equal(castles.Length, reached.Count);
 
-		Castle[] again = Level(42);
+		Assert.Equal("-", Game.Shown(GameObject.Find("GameMaster/Money/DisplayNumber").GetComponent<DisplayNumber>()));
+		Assert.False(GameObject.Find("GameMaster/GoldMineInfo"));
+
+		TestWorld.Fresh();
+		Settings.replayLevel = true;
+		Settings.levelSeed = 42;
+		Game.Start(2);
+		Assert.NotNull(GameObject.Find("GameMaster/GoldMineInfo"));
+		Assert.Equal(1, PlayerPrefs.GetInt("FirstStarted"));
+		Castle[] again = Castles();
 		Assert.Equal(map, string.Join(";", again.Select(c => $"{c.faction}{c.isGoldMine}{c.transform.position}")));
 	}
 
@@ -326,5 +338,34 @@ public class BattleTests
 		Game.Tap(1230, 677);
 		Assert.False(Settings.pauseMenuOpen);
 		Assert.True(Settings.gamePaused);
+	}
+
+	[Fact]
+	public void StreamsThatMeetFightThroughTheAttackClipAndKilledKnightsLeaveByTheDeathClip()
+	{
+		Castle[] c = Arena((Factions.Green, -4, 0), (Factions.Red, 4, 0));
+		Game.Wait(1);
+		c[0].knightCount = c[1].knightCount = 50;
+		c[0].CreateKnightStream(c[1].gameObject);
+		c[1].CreateKnightStream(c[0].gameObject);
+		KnightStream green = c[0].knightStreams[0], red = c[1].knightStreams[0];
+		Game.Wait(7);
+		Assert.Same(red, green.enemyStream);
+		Assert.All(green.knights.Concat(red.knights), k => Assert.Equal(2, k.health));
+		Knight front = null;
+		for (int i = 0; i < 60 && front == null; i++)
+		{
+			Host.Frame();
+			front = green.knights.Concat(red.knights).FirstOrDefault(k => k.health == 1);
+		}
+		Assert.NotNull(front);
+		Assert.True(front.redBar.activeSelf);
+		Assert.True((front.knightStream == green ? red : green).knights[0].anim.GetBool("Attack"));
+
+		Knight killed = green.knights.Last();
+		c[1].KillKnight(green, green.knights.Count - 1, Factions.Red);
+		Assert.True(killed.gameObject.activeSelf);
+		Game.Wait(0.3f);
+		Assert.False(killed.gameObject.activeSelf);
 	}
 }

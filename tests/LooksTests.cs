@@ -83,4 +83,32 @@ public class LooksTests
 		Game.Wait(1);
 		Assert.Equal(x + 30 * 0.01f, cloud.position.x, 3);
 	}
+
+	[Fact]
+	public void SortingLerpAndBannerFollowTheirRules()
+	{
+		TestWorld.Fresh();
+		Settings.firstLevelStarted = true;
+		Game.Start(0);
+		Assert.True(Assert.Single(GoogleMobileAds.Api.BannerView.Created).IsLoaded);
+
+		GameObject tree = Build.Obj("Tree", null, 2, 1.5f);
+		SpriteRenderer sprite = tree.AddComponent<SpriteRenderer>();
+		tree.AddComponent<SortingOrderHandler>().usePivotPos = true;
+		GameObject mover = Build.Obj("Mover", null);
+		LerpTo lerp = mover.AddComponent<LerpTo>();
+		lerp.start = Build.Obj("From", null, -2, 0).transform;
+		lerp.target = Build.Obj("To", null, 2, 0).transform;
+		lerp.speed = 0.5f;
+		Game.Wait(1);
+		Assert.Equal(-1500, sprite.sortingOrder);
+		Assert.False(tree.GetComponent<SortingOrderHandler>().enabled);
+		Assert.Equal(0, mover.transform.position.x, 1);
+		Settings.gamePaused = true;
+		Game.Wait(1);
+		Assert.Equal(0, mover.transform.position.x, 1);
+		Settings.gamePaused = false;
+		Game.Wait(1.5f);
+		Assert.Equal(2, mover.transform.position.x, 3);
+	}
 }

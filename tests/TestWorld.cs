@@ -25,6 +25,7 @@ static class TestWorld
 		Chartboost.ResetForTest();
 		Advertisement.readyForTest = false;
 		Advertisement.resultForTest = ShowResult.Finished;
+		GoogleMobileAds.Api.BannerView.Created.Clear();
 	}
 
 	/// <summary>The static settings as a new start of the program has them (the saves stay).</summary>
