@@ -70,7 +70,7 @@ namespace Example
 				text.AppendLine($"castle {c.transform.parent?.name ?? c.name} {c.faction}{(c.isGoldMine ? " gold mine" : "")} knights {c.knightCount} at {At(c.transform.position)}");
 			foreach (Collider2D c in UnityEngine.Object.FindObjectsOfType(typeof(Collider2D)).Cast<Collider2D>().Where(c => c.enabled && c.gameObject.layer == Build.UI))
 				text.AppendLine($"target {c.name} at {At(c.transform.position)}");
-			foreach (DisplayNumber d in UnityEngine.Object.FindObjectsOfType(typeof(DisplayNumber)).Cast<DisplayNumber>())
+			foreach (DisplayNumber d in UnityEngine.Object.FindObjectsOfType(typeof(DisplayNumber)).Cast<DisplayNumber>().Where(d => Shown(d) != ""))
 				text.AppendLine($"number {(d.transform.parent ? d.transform.parent.name + "/" : "")}{d.name}: {Shown(d)}");
 			foreach (GUIText t in UnityEngine.Object.FindObjectsOfType(typeof(GUIText)).Cast<GUIText>().Where(t => t.text != ""))
 				text.AppendLine($"text {t.name}: {t.text}");

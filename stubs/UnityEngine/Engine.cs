@@ -81,10 +81,9 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId;
 		public TouchPhase phase;
 		public Vector2 position;
-		public Touch(TouchPhase phase, Vector2 position, int fingerId = 0) { this.phase = phase; this.position = position; this.fingerId = fingerId; }
+		public Touch(TouchPhase phase, Vector2 position) { this.phase = phase; this.position = position; }
 	}
 
 	/// <summary>The touches of the current frame, fed by the host.</summary>
@@ -106,7 +105,6 @@ namespace UnityEngine
 	{
 		[SerializeField] float size = 5;
 		public float orthographicSize { get => size; set => size = value; }
-		public bool orthographic { get => true; set { } }
 		float HalfWidth => size * Screen.width / Screen.height;
 
 		public static Camera main => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
@@ -194,12 +192,10 @@ namespace UnityEngine
 	{
 		[SerializeField] AudioClip audioClip;
 		[SerializeField] float audioPitch = 1;
-		[SerializeField] bool looping;
 		float endsAt = -1;
 		public AudioClip clip { get => audioClip; set => audioClip = value; }
 		public float pitch { get => audioPitch; set => audioPitch = value; }
-		public bool loop { get => looping; set => looping = value; }
-		public bool isPlaying => endsAt >= 0 && (looping || Time.time < endsAt);
+		public bool isPlaying => endsAt >= 0 && Time.time < endsAt;
 		public void Play() => endsAt = Time.time + (audioClip ? audioClip.length / Math.Max(Math.Abs(audioPitch), 0.01f) : 0);
 		public void Stop() => endsAt = -1;
 	}
@@ -217,13 +213,11 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask mask) => mask.value;
 		public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 		public static int NameToLayer(string name) => Array.IndexOf(layers, name);
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? layers[layer] ?? "" : "";
 	}
 
 	public static class Debug
 	{
 		public static void Log(object message) => Console.WriteLine(message);
-		public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
 		public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
 	}
 

@@ -27,8 +27,6 @@ namespace UnityEngine
 		/// <summary>Runs once a frame after the Updates (the animators).</summary>
 		internal static event Action Animate;
 
-		public static int FrameCount { get; private set; }
-
 		/// <summary>Loads a scene at once, as the player does at start.</summary>
 		public static void LoadScene(int index)
 		{
@@ -84,7 +82,6 @@ namespace UnityEngine
 			foreach (Object o in destroyQueue.ToArray()) DestroyNow(o);
 			destroyQueue.Clear();
 			if (pendingLoad.HasValue) LoadScene(pendingLoad.Value);
-			FrameCount++;
 		}
 
 		/// <summary>Runs frames for the given seconds of game time.</summary>

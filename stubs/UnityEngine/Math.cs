@@ -152,7 +152,6 @@ namespace UnityEngine
 		public Vector3 center, size;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
 		public Vector3 min => center - size / 2;
-		public Vector3 max => center + size / 2;
 	}
 
 	public struct Ray

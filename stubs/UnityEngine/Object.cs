@@ -29,7 +29,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, position, rotation);
 
 		public static void Destroy(Object obj) { if (obj) Host.destroyQueue.Add(obj); }
-		public static void Destroy(Object obj, float delay) => Destroy(obj);
 		public static void DestroyImmediate(Object obj) => Host.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object obj)
 		{
@@ -158,13 +157,10 @@ namespace UnityEngine
 		internal bool awoken, on, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
-		public void StopAllCoroutines() => Host.coroutines.RemoveAll(c => c.owner == this);
 		public void Invoke(string methodName, float time) => Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, due = Time.time + time, rate = -1 });
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, due = Time.time + time, rate = repeatRate });
 		public void CancelInvoke() => Host.invokes.RemoveAll(i => i.owner == this);
 		public void CancelInvoke(string methodName) => Host.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-		public bool IsInvoking(string methodName) => Host.invokes.Any(i => i.owner == this && i.method == methodName);
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class YieldInstruction { }

@@ -100,7 +100,6 @@ namespace UnityEngine
 	public class PolygonCollider2D : Collider2D
 	{
 		[SerializeField] Vector2[] points = new Vector2[0];
-		public int pathCount => 1;
 		public void SetPath(int index, Vector2[] path) { points = (Vector2[])path.Clone(); Reshaped(); }
 		public Vector2[] GetPath(int index) => (Vector2[])points.Clone();
 

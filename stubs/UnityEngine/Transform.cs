@@ -88,8 +88,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetParent(Transform newParent) => parent = newParent;
-
 		internal void SetParentRaw(Transform value)
 		{
 			parentTransform?.children.Remove(this);
