@@ -7,9 +7,10 @@ using Xunit;
 
 public class AdTests
 {
-	static AdManager Ads()
+	static AdManager Ads(bool chartboostAds = false)
 	{
 		TestWorld.Fresh();
+		ChartboostSDK.Chartboost.adsAvailableForTest = chartboostAds;
 		Prefabs.Build();
 		Prefabs.Place(Prefabs.NeedsToBeInEveryScene);
 		Host.Frame();
@@ -46,6 +47,24 @@ public class AdTests
 		// Within 50 s of that ad, the next chance is skipped again.
 		ads.ButtonHandler(() => countWhenRun.Add(Settings.countSinceAd));
 		Assert.Equal(1, countWhenRun[3]);
+	}
+
+	[Fact]
+	public void ChartboostAdsCachedAtStartShowWhenUnityAdsHasNone()
+	{
+		AdManager ads = Ads(chartboostAds: true);
+		var countWhenRun = new List<int>();
+		Settings.countSinceAd = 2;
+		Host.Run(51);
+		ads.ButtonHandler(() => countWhenRun.Add(Settings.countSinceAd));
+		Assert.Equal(new[] { 0 }, countWhenRun);
+		Assert.True(ChartboostSDK.Chartboost.hasInterstitial(ChartboostSDK.CBLocation.Default));
+
+		bool watched = false;
+		ads.ShowRewardedAd(() => watched = ads.rewardedAdWatched);
+		Assert.False(watched);
+		ads.ShowRewardedAd(() => watched = ads.rewardedAdWatched);
+		Assert.True(watched);
 	}
 
 	[Fact]

@@ -52,41 +52,28 @@ namespace ChartboostSDK
 			didDismissRewardedVideo = null;
 		}
 
-		public static void cacheInterstitial(CBLocation location)
+		static void Cache(HashSet<string> cached, CBLocation location, Action<CBLocation> done, Action<CBLocation, CBImpressionError> failed)
 		{
 			if (adsAvailableForTest) {
-				cachedInterstitials.Add(location.name);
-				didCacheInterstitial?.Invoke(location);
+				cached.Add(location.name);
+				done?.Invoke(location);
 			} else {
-				didFailToLoadInterstitial?.Invoke(location, CBImpressionError.NoAdFound);
+				failed?.Invoke(location, CBImpressionError.NoAdFound);
 			}
 		}
-
-		public static bool hasInterstitial(CBLocation location) => cachedInterstitials.Contains(location.name);
 
 		/// <summary>A cached ad is shown and closed at once, which uses it up.</summary>
-		public static void showInterstitial(CBLocation location)
+		static void Show(HashSet<string> cached, CBLocation location, Action<CBLocation> dismissed, Action<CBLocation, CBImpressionError> failed)
 		{
-			if (cachedInterstitials.Remove(location.name)) didDismissInterstitial?.Invoke(location);
-			else didFailToLoadInterstitial?.Invoke(location, CBImpressionError.NoAdFound);
+			if (cached.Remove(location.name)) dismissed?.Invoke(location);
+			else failed?.Invoke(location, CBImpressionError.NoAdFound);
 		}
 
-		public static void cacheRewardedVideo(CBLocation location)
-		{
-			if (adsAvailableForTest) {
-				cachedRewardedVideos.Add(location.name);
-				didCacheRewardedVideo?.Invoke(location);
-			} else {
-				didFailToLoadRewardedVideo?.Invoke(location, CBImpressionError.NoAdFound);
-			}
-		}
-
+		public static void cacheInterstitial(CBLocation location) => Cache(cachedInterstitials, location, didCacheInterstitial, didFailToLoadInterstitial);
+		public static bool hasInterstitial(CBLocation location) => cachedInterstitials.Contains(location.name);
+		public static void showInterstitial(CBLocation location) => Show(cachedInterstitials, location, didDismissInterstitial, didFailToLoadInterstitial);
+		public static void cacheRewardedVideo(CBLocation location) => Cache(cachedRewardedVideos, location, didCacheRewardedVideo, didFailToLoadRewardedVideo);
 		public static bool hasRewardedVideo(CBLocation location) => cachedRewardedVideos.Contains(location.name);
-
-		public static void showRewardedVideo(CBLocation location)
-		{
-			if (cachedRewardedVideos.Remove(location.name)) didDismissRewardedVideo?.Invoke(location);
-			else didFailToLoadRewardedVideo?.Invoke(location, CBImpressionError.NoAdFound);
-		}
+		public static void showRewardedVideo(CBLocation location) => Show(cachedRewardedVideos, location, didDismissRewardedVideo, didFailToLoadRewardedVideo);
 	}
 }
