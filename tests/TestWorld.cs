@@ -19,6 +19,7 @@ static class TestWorld
 	public static void Fresh()
 	{
 		Host.Reset();
+		UnityEngine.Random.seed = 1;
 		PlayerPrefs.path = PrefsFile;
 		PlayerPrefs.DeleteAll();
 		Restart();
