@@ -119,10 +119,15 @@ public class MenuTests
 		Game.Wait(0.1f);
 		Assert.Equal(("2", "1"), (castles.text, ais.text));
 
+		Assert.Equal(24 * 720 / 640, castles.fontSize);
 		Game.Tap(640, 158);
 		Assert.Equal("BaseScene", Application.loadedLevelName);
 		Assert.True(Settings.customLevel);
 		Assert.Equal((2, 1, 12), (Settings.numOfCastles, Settings.numOfAIs, Settings.numOfGoldMines));
+		Castle[] map = Object.FindObjectsOfType(typeof(Castle)).Cast<Castle>().ToArray();
+		Assert.Equal(12, map.Count(c => c.isGoldMine));
+		Assert.Equal(2, map.Count(c => !c.isGoldMine));
+		Assert.Single(Object.FindObjectsOfType(typeof(AI)));
 	}
 
 	[Fact]
