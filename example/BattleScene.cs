@@ -49,17 +49,9 @@ namespace Example
 
 		// ---- small helpers ----
 
-		/// <summary>An object with a blank sprite named like it.</summary>
-		static GameObject Art(string name, Transform parent, float x = 0, float y = 0)
-		{
-			GameObject g = Obj(name, parent, x, y);
-			g.Add<SpriteRenderer>(r => r.sprite = new Sprite(name));
-			return g;
-		}
 
 		static GameObject[] Arts(string name, int count) => Enumerable.Range(1, count).Select(i => Art(name + i, Root)).ToArray();
 
-		static GameObject At(this GameObject g, float z) { g.transform.localPosition = new Vector3(g.transform.localPosition.x, g.transform.localPosition.y, z); return g; }
 
 		static BoxCollider2D Box(this GameObject g, int layer, float w, float h, float x = 0, float y = 0)
 		{
@@ -165,7 +157,6 @@ namespace Example
 			return a;
 		}
 
-		static GameObject Also(this GameObject g, Action<GameObject> act) { act(g); return g; }
 
 		static GameObject BuildCoin()
 		{
@@ -193,7 +184,7 @@ namespace Example
 			DisplayNumber level = Number("DisplayNumber", Obj("Level", t, 0, 4.4f).transform);
 			Upgrades upgrades = BuildUpgrades(t);
 
-			GameObject pause = Button("Pause", t, 8.2f, 4.4f, 0.8f, 0.8f).At(-1);
+			GameObject pause = Button("Pause", t, 8.2f, 4.4f, 0.8f, 0.8f).Z(-1);
 			GameObject result = BuildResultMenu(t, pause);
 			GameObject menu = Obj("PauseMenu", t).Inactive();
 			Transform round = Obj("RoundButtons", menu.transform, 0, -0.5f).transform;
@@ -204,11 +195,11 @@ namespace Example
 			pause.Add<PauseMenu>(p => { p.menu = menu; p.resultMenu = result; p.upgrades = upgrades; p.roundButtons = round; p.pausedText = pausedText; });
 
 			// The squire walks in at the end: its clip opens the result menu, then shows victory or defeat.
-			GameObject squire = Art("Squire", t, -6, -3).At(-3).Inactive();
+			GameObject squire = Art("Squire", t, -6, -3).Z(-3).Inactive();
 			squire.Animate(Clip("SquireEnters", 1.5f, false, null, 1, Event(1, "ActivateObjects"), Event(1.2f, "CallFunction")));
 			squire.Add<AnimEvents>(a => { a.objsToActivate = new[] { result }; a.receiverObj = result; a.receiverFunc = "ActivateText"; });
 
-			GameObject goldMineInfo = Art("GoldMineInfo", t).At(-3).Inactive();
+			GameObject goldMineInfo = Art("GoldMineInfo", t).Z(-3).Inactive();
 			Click<CallFuncOnClick>("GoldMineInfoOK", goldMineInfo.transform, 0, -3, c => { c.receiverObj = gm; c.receiverFunc = "HideGoldMineInfo"; });
 			RewardedAd offer = MenuScenes.FreeGoldOffer(t, 6.2f).GetComponent<RewardedAd>();
 
@@ -226,7 +217,7 @@ namespace Example
 				g.victoryShout = Cue("VictoryShout", t);
 				g.defeatShout = Cue("DefeatShout", t);
 				g.fireworks = Enumerable.Range(1, 3).Select(i => OneShot("Firework" + i, t, 1.2f).Inactive()).ToArray();
-				g.blackBox = Art("BlackBox", t).At(-2.5f).Inactive();
+				g.blackBox = Art("BlackBox", t).Z(-2.5f).Inactive();
 				g.rewardedAd = offer;
 				g.goldMineInfo = goldMineInfo;
 			});
@@ -235,7 +226,7 @@ namespace Example
 
 		static GameObject BuildResultMenu(Transform parent, GameObject pause)
 		{
-			GameObject r = Obj("ResultMenu", parent).At(-3).Inactive();
+			GameObject r = Obj("ResultMenu", parent).Z(-3).Inactive();
 			Transform t = r.transform;
 			Click<LoadSceneButton>("Menu", t, -3, -1.5f, b => b.SceneToLoad = "MainMenu");
 			GameObject restart = Click<LoadSceneButton>("Restart", t, -1, -1.5f, b => b.loadThisLevel = true).gameObject.Inactive();
@@ -263,7 +254,7 @@ namespace Example
 		/// grey and lock images and a price box holding a DisplayNumber.</summary>
 		static Upgrades BuildUpgrades(Transform parent)
 		{
-			GameObject panel = Obj("Upgrades", parent).At(-2).Inactive();
+			GameObject panel = Obj("Upgrades", parent).Z(-2).Inactive();
 			Transform t = panel.transform;
 			string[] names = Enum.GetNames(typeof(UpgTypes)).Take(7).ToArray();
 			var stages = new Upgrade[7][];

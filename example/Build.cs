@@ -29,12 +29,19 @@ namespace Example
 
 		public static GameObject Inactive(this GameObject g) { g.SetActive(false); return g; }
 
+		public static GameObject Also(this GameObject g, Action<GameObject> act) { act(g); return g; }
+
+		/// <summary>Placed nearer the camera (smaller z) or farther from it.</summary>
+		public static GameObject Z(this GameObject g, float z) { Vector3 p = g.transform.localPosition; g.transform.localPosition = new Vector3(p.x, p.y, z); return g; }
+
+		/// <summary>An object with a blank sprite named like it.</summary>
+		public static GameObject Art(string name, Transform parent, float x = 0, float y = 0) => Obj(name, parent, x, y).Also(g => g.Add<SpriteRenderer>(r => r.sprite = new Sprite(name)));
+
 		/// <summary>A touch target: a blank sprite with a collider on the UI layer.</summary>
 		public static GameObject Button(string name, Transform parent, float x, float y, float w = 1.2f, float h = 0.6f)
 		{
-			GameObject g = Obj(name, parent, x, y);
+			GameObject g = Art(name, parent, x, y);
 			g.layer = UI;
-			g.Add<SpriteRenderer>(r => r.sprite = new Sprite(name));
 			g.Add<BoxCollider2D>(c => c.size = new Vector2(w, h));
 			return g;
 		}
