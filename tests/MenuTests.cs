@@ -64,6 +64,12 @@ public class MenuTests
 		Game.Tap(198, 571);
 		Assert.Equal(1, Settings.countSinceAd);
 		Assert.Equal("1", Application.loadedLevelName);
+
+		Game.Start(0);
+		Game.Tap(640, 504);
+		Assert.Equal("BaseScene", Application.loadedLevelName);
+		Assert.True(Settings.randomLevel && !Settings.customLevel);
+		Assert.NotEmpty(Object.FindObjectsOfType(typeof(Castle)));
 	}
 
 	[Fact]
