@@ -25,17 +25,9 @@ public class BattleTests
 		TestWorld.Fresh();
 		Settings.firstLevelStarted = true;
 		Prefabs.Build();
-		LevelGenerator generator = Prefabs.Generator.GetComponent<LevelGenerator>();
 		Prefabs.Place(Prefabs.NeedsToBeInEveryScene);
-		Castle[] castles = places.Select((p, i) =>
-		{
-			GameObject root = Object.Instantiate(generator.castlePrefab, new Vector3(p.x, p.y, 0), Quaternion.identity);
-			root.name = "Castle" + i;
-			Castle castle = root.transform.Find("castle").GetComponent<Castle>();
-			castle.faction = p.faction;
-			return castle;
-		}).ToArray();
-		Object.Instantiate(generator.gameMasterPrefab).name = "GameMaster";
+		Castle[] castles = TestWorld.Castles(places.Select(p => (p.x, p.y, p.faction, 0)).ToArray());
+		Object.Instantiate(Prefabs.Generator.GetComponent<LevelGenerator>().gameMasterPrefab).name = "GameMaster";
 		return castles;
 	}
 

@@ -13,17 +13,6 @@ public class SlipTests
 
 	static GameObject Master() => Prefabs.Place(Generator.gameMasterPrefab);
 
-	/// <summary>Castles as LevelGenerator places them; type 1 (Medium) starts full with 75 knights.</summary>
-	static Castle[] Castles(params (float x, float y, Factions faction, int type)[] sites) => sites.Select((s, i) =>
-	{
-		GameObject site = UnityEngine.Object.Instantiate(Generator.castlePrefab, new Vector3(s.x, s.y, 0), Quaternion.identity);
-		site.name = "Castle" + i;
-		Castle castle = site.transform.Find("castle").GetComponent<Castle>();
-		castle.faction = s.faction;
-		castle.startCastleType = s.type;
-		return castle;
-	}).ToArray();
-
 	/// <summary>BaseScene with nothing to generate (no level flag set) and the permanent objects.</summary>
 	static void EmptyBaseScene()
 	{
@@ -36,7 +25,7 @@ public class SlipTests
 	static Castle[] Level(params (float x, float y, Factions faction, int type)[] sites)
 	{
 		EmptyBaseScene();
-		Castle[] castles = Castles(sites);
+		Castle[] castles = TestWorld.Castles(sites);
 		Master();
 		Game.Wait(0.1f);
 		return castles;
@@ -60,7 +49,7 @@ public class SlipTests
 		// start (it finds no castles), and the one made after them links them.
 		EmptyBaseScene();
 		Master();
-		Castle[] c = Castles((0, 0, Factions.Green, 0), (0, -5, Factions.Red, 0), (3, 0, Factions.Gray, 0));
+		Castle[] c = TestWorld.Castles((0, 0, Factions.Green, 0), (0, -5, Factions.Red, 0), (3, 0, Factions.Gray, 0));
 		Host.Frame();
 		Assert.Equal(0.5f, c[0].collRadius);
 		Master();

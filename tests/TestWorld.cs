@@ -42,4 +42,16 @@ static class TestWorld
 		if (parent) g.transform.parent = parent;
 		return g;
 	}
+
+	/// <summary>Castles of the example's prefab at these places, named and set up as LevelGenerator does
+	/// (start type 1, Medium, starts full with 75 knights).</summary>
+	public static Castle[] Castles(params (float x, float y, Factions faction, int type)[] sites) => sites.Select((s, i) =>
+	{
+		GameObject site = Object.Instantiate(Example.Prefabs.Generator.GetComponent<LevelGenerator>().castlePrefab, new Vector3(s.x, s.y, 0), Quaternion.identity);
+		site.name = "Castle" + i;
+		Castle castle = site.transform.Find("castle").GetComponent<Castle>();
+		castle.faction = s.faction;
+		castle.startCastleType = s.type;
+		return castle;
+	}).ToArray();
 }
