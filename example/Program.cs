@@ -62,16 +62,23 @@ namespace Example
 			.Where(r => r.gameObject != display.gameObject && r.sprite)
 			.OrderBy(r => r.transform.position.x).Select(r => r.sprite.name));
 
-		/// <summary>What the screen holds: touch targets, castles, numbers, texts and the gold.</summary>
+		static string Name(Castle c) => c.transform.parent?.name ?? c.name;
+
+		/// <summary>What the screen holds: touch targets, castles, knight streams, info boxes, numbers, texts and the gold.</summary>
 		public static string Show()
 		{
 			var text = new StringBuilder("scene " + Application.loadedLevelName + "\n");
 			foreach (Castle c in UnityEngine.Object.FindObjectsOfType(typeof(Castle)).Cast<Castle>())
-				text.AppendLine($"castle {c.transform.parent?.name ?? c.name} {c.faction}{(c.isGoldMine ? " gold mine" : "")} knights {c.knightCount} at {At(c.transform.position)}");
+				text.AppendLine($"castle {Name(c)} {c.faction}{(c.isGoldMine ? " gold mine" : "")} knights {c.knightCount} at {At(c.transform.position)}");
+			// A stream's head is its own position; a part cut off to go home has no target.
+			foreach (KnightStream s in UnityEngine.Object.FindObjectsOfType(typeof(KnightStream)).Cast<KnightStream>())
+				text.AppendLine($"stream {Name(s.castle)} {(s.targetCastle ? "to " + Name(s.targetCastle) : "cut")} knights {s.knights.Count} at {At(s.transform.position)}");
+			foreach (GameObject g in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.name == "InfoBox(Clone)"))
+				text.AppendLine($"info box at {At(g.transform.position)}");
 			foreach (Collider2D c in UnityEngine.Object.FindObjectsOfType(typeof(Collider2D)).Cast<Collider2D>().Where(c => c.enabled && c.gameObject.layer == Build.UI))
 				text.AppendLine($"target {c.name} at {At(c.transform.position)}");
 			foreach (DisplayNumber d in UnityEngine.Object.FindObjectsOfType(typeof(DisplayNumber)).Cast<DisplayNumber>().Where(d => Shown(d) != ""))
-				text.AppendLine($"number {(d.transform.parent ? d.transform.parent.name + "/" : "")}{d.name}: {Shown(d)}");
+				text.AppendLine($"number {(d.transform.parent ? d.transform.parent.name + "/" : "")}{d.name}: {Shown(d)} at {At(d.transform.position)}");
 			foreach (GUIText t in UnityEngine.Object.FindObjectsOfType(typeof(GUIText)).Cast<GUIText>().Where(t => t.text != ""))
 				text.AppendLine($"text {t.name}: {t.text}");
 			if (GameMaster.instance) text.AppendLine("gold " + GameMaster.instance.GetMoney(Factions.Green));
