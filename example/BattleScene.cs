@@ -49,15 +49,7 @@ namespace Example
 
 		// ---- small helpers ----
 
-
 		static GameObject[] Arts(string name, int count) => Enumerable.Range(1, count).Select(i => Art(name + i, Root)).ToArray();
-
-
-		static BoxCollider2D Box(this GameObject g, int layer, float w, float h, float x = 0, float y = 0)
-		{
-			g.layer = layer;
-			return g.Add<BoxCollider2D>(c => { c.size = new Vector2(w, h); c.offset = new Vector2(x, y); });
-		}
 
 		/// <summary>A sound object (PlaySound + AudioSource) with its play and end rules.</summary>
 		static GameObject Sfx(string name, Transform parent, float length, Action<PlaySound> set, PlaySound.SoundType type = PlaySound.SoundType.Sound)
@@ -156,7 +148,6 @@ namespace Example
 			});
 			return a;
 		}
-
 
 		static GameObject BuildCoin()
 		{

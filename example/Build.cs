@@ -37,12 +37,18 @@ namespace Example
 		/// <summary>An object with a blank sprite named like it.</summary>
 		public static GameObject Art(string name, Transform parent, float x = 0, float y = 0) => Obj(name, parent, x, y).Also(g => g.Add<SpriteRenderer>(r => r.sprite = new Sprite(name)));
 
+		/// <summary>A box collider on the layer, of the size and at the offset given.</summary>
+		public static BoxCollider2D Box(this GameObject g, int layer, float w, float h, float x = 0, float y = 0)
+		{
+			g.layer = layer;
+			return g.Add<BoxCollider2D>(c => { c.size = new Vector2(w, h); c.offset = new Vector2(x, y); });
+		}
+
 		/// <summary>A touch target: a blank sprite with a collider on the UI layer.</summary>
 		public static GameObject Button(string name, Transform parent, float x, float y, float w = 1.2f, float h = 0.6f)
 		{
 			GameObject g = Art(name, parent, x, y);
-			g.layer = UI;
-			g.Add<BoxCollider2D>(c => c.size = new Vector2(w, h));
+			g.Box(UI, w, h);
 			return g;
 		}
 
@@ -108,14 +114,12 @@ namespace Example
 			g.tag = "Permanent";
 			g.Add<PermanentObject>();
 			g.Add<AlwaysOnlyOne>();
-			GameObject cam = g.Child("Main Camera");
-			cam.transform.localPosition = new Vector3(0, 0, -10);
+			GameObject cam = g.Child("Main Camera").Z(-10);
 			cam.Add<Camera>(c => c.orthographicSize = 5);
 			cam.Add<CamManager>();
 			g.Child("GameStartSetup").Add<GameStartSetup>();
 			GameObject ads = g.Child("AdManager");
-			GameObject blocker = Example.Build.Button("clickPreventer", ads.transform, 0, 0, 40, 20).Inactive();
-			blocker.transform.localPosition = new Vector3(0, 0, -5);
+			GameObject blocker = Example.Build.Button("clickPreventer", ads.transform, 0, 0, 40, 20).Z(-5).Inactive();
 			ads.Add<AdManager>(a => a.clickPreventer = blocker);
 			g.Child("TouchManager").Add<TouchManager>(t => t.hitLayers = 1 << Example.Build.UI);
 			PlaySound music = Example.Build.Sound("Music", g.transform, PlaySound.SoundType.Music, 60);

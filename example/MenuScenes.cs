@@ -37,11 +37,8 @@ namespace Example
 		/// <summary>The back button, pinned to the top-left corner: screen (72, 677).</summary>
 		static GameObject Back(string scene) => Load("Back", null, -7.89f, 4.4f, scene).Also(b => b.Add<SetPosition>(p => { p.pos = SetPosition.Positions.topLeft; p.xOffset = 1; p.yOffset = -0.6f; }));
 
-
-
 		/// <summary>Blank art that says what it shows, so the printed screen tells it (e.g. an off image).</summary>
 		static GameObject Label(string name, Transform parent, string text, float x = 0, float y = 0) => Art(name, parent, x, y).Also(g => g.Add<GUIText>(t => t.text = text));
-
 
 		/// <summary>The scroll Animator on the script's object: "Open" while Open is set (as it is at start), "Close"
 		/// while Close is, each ending with AnimEventTriggered. Each clip lasts one frame at the game's 30 fps, so a
