@@ -27,7 +27,7 @@ public class BattleTests
 		Prefabs.Build();
 		Prefabs.Place(Prefabs.NeedsToBeInEveryScene);
 		Castle[] castles = TestWorld.Castles(places.Select(p => (p.x, p.y, p.faction, 0)).ToArray());
-		Object.Instantiate(Prefabs.Generator.GetComponent<LevelGenerator>().gameMasterPrefab).name = "GameMaster";
+		TestWorld.Master();
 		return castles;
 	}
 
@@ -39,12 +39,6 @@ public class BattleTests
 	{
 		Vector3 a = Screen(from), b = Screen(to);
 		Game.Drag(a.x, a.y, b.x, b.y);
-	}
-
-	static void TapAt(Vector3 world)
-	{
-		Vector3 p = Screen(world);
-		Game.Tap(p.x, p.y);
 	}
 
 	[Fact]
@@ -89,15 +83,11 @@ public class BattleTests
 		Assert.Equal(3, GameMaster.instance.GetFactionCastles(Factions.Gray).Count);
 
 		Object.Destroy(GameObject.Find("GameMaster"));
-		GameObject wall = Build.Obj("Wall", null, 0, 2);
-		wall.layer = LayerMask.NameToLayer("Obstacle");
-		wall.AddComponent<BoxCollider2D>();
-		GameObject peak = Build.Obj("Peak", null, -4, 0);
-		peak.layer = LayerMask.NameToLayer("Mountain");
-		peak.AddComponent<BoxCollider2D>();
+		Build.Obj("Wall", null, 0, 2).Box(LayerMask.NameToLayer("Obstacle"), 1, 1);
+		Build.Obj("Peak", null, -4, 0).Box(LayerMask.NameToLayer("Mountain"), 1, 1);
 		Host.Frame();
 		foreach (Castle castle in c) castle.otherCastles.Clear();
-		Object.Instantiate(Prefabs.Generator.GetComponent<LevelGenerator>().gameMasterPrefab).name = "GameMaster";
+		TestWorld.Master();
 		Assert.False(Link(c[0], c[1]).canWalk);
 		Assert.True(Link(c[0], c[1]).canShoot);
 		Assert.False(Link(c[0], c[2]).canShoot);
@@ -108,9 +98,7 @@ public class BattleTests
 	public void ADragSendsKnightsThatCaptureTheTargetUnlessAnObstacleBlocksTheWay()
 	{
 		Castle[] c = Arena((Factions.Green, -3, 1), (Factions.Gray, 3, 1), (Factions.Gray, -3, -3), (Factions.Red, 7, -4));
-		GameObject wall = Build.Obj("Wall", null, -3, -1);
-		wall.layer = LayerMask.NameToLayer("Obstacle");
-		wall.AddComponent<BoxCollider2D>().size = new Vector2(2, 0.5f);
+		Build.Obj("Wall", null, -3, -1).Box(LayerMask.NameToLayer("Obstacle"), 2, 0.5f);
 		Game.Wait(1);
 		c[0].knightCount = 40;
 		c[1].knightCount = 5;
@@ -216,20 +204,20 @@ public class BattleTests
 		Castle[] c = Arena((Factions.Green, -3, 0), (Factions.Gray, 3, 0), (Factions.Red, 7, -4));
 		Game.Wait(1);
 		GameMaster.instance.AddMoney(Factions.Green, 25 - Settings.money);
-		TapAt(c[0].transform.position);
+		TestWorld.Tap(c[0].transform.position);
 		GameObject panel = GameObject.Find("GameMaster/Upgrades");
 		Assert.NotNull(panel);
 		Transform Stage(string name) => panel.transform.Find(name + "/" + name + "1");
 		Assert.Equal("10", Game.Shown(panel.transform.Find("KnightCnt/PriceBox/DisplayNumber").GetComponent<DisplayNumber>()));
 		Assert.True(panel.transform.Find("ArcherDmg/Gray").gameObject.activeSelf);
 
-		TapAt(Stage("ArcherRng").position);
+		TestWorld.Tap(Stage("ArcherRng").position);
 		Assert.True(c[0].nextRangeCircle.activeSelf);
 		Assert.Equal(25, Settings.money);
-		TapAt(Stage("KnightCnt").position);
+		TestWorld.Tap(Stage("KnightCnt").position);
 		Assert.Contains("75", GameObject.Find("GameMaster/Upgrades/InfoText2").GetComponent<GUIText>().text);
 		Assert.Equal(50, c[0].maxKnightCount);
-		TapAt(Stage("KnightCnt").position);
+		TestWorld.Tap(Stage("KnightCnt").position);
 		Assert.Equal(15, Settings.money);
 		Assert.Equal(75, c[0].maxKnightCount);
 		Assert.True(c[0].castleTypes[1].activeSelf);
@@ -240,7 +228,7 @@ public class BattleTests
 	public void TheAIAttacksAndBuysUpgradesOnItsOwn()
 	{
 		Castle[] c = Arena((Factions.Red, -3, 0), (Factions.Gray, 3, 0), (Factions.Green, -7, 4));
-		Object.Instantiate(Prefabs.Generator.GetComponent<LevelGenerator>().aiPrefab).GetComponent<AI>().faction = Factions.Red;
+		Object.Instantiate(TestWorld.Generator.aiPrefab).GetComponent<AI>().faction = Factions.Red;
 		Game.Wait(1);
 		c[0].knightCount = c[2].knightCount = 50;
 		c[1].knightCount = 3;
@@ -272,7 +260,7 @@ public class BattleTests
 		return Object.FindObjectOfType<ResultMenu>();
 	}
 
-	static void TapButton(string name) => TapAt(GameObject.Find("GameMaster/ResultMenu/" + name).transform.position);
+	static void TapButton(string name) => TestWorld.Tap(GameObject.Find("GameMaster/ResultMenu/" + name).transform.position);
 
 	[Fact]
 	public void CapturingEveryEnemyWinsAndLosingTheLastGreenCastleLoses()
@@ -322,7 +310,7 @@ public class BattleTests
 		int knights = c[0].knightCount;
 		Game.Wait(3);
 		Assert.Equal(knights, c[0].knightCount);
-		TapAt(GameObject.Find("GameMaster/PauseMenu/RoundButtons/Resume").transform.position);
+		TestWorld.Tap(GameObject.Find("GameMaster/PauseMenu/RoundButtons/Resume").transform.position);
 		Assert.False(Settings.gamePaused || Settings.pauseMenuOpen);
 
 		Game.Tap(1230, 677);

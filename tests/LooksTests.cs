@@ -48,10 +48,10 @@ public class LooksTests
 	public void CountdownCallsItsReceiverAtZero()
 	{
 		TestWorld.Fresh();
-		GameObject receiver = TestWorld.Obj("receiver");
-		GameObject closed = TestWorld.Obj("closed", receiver.transform);
+		GameObject receiver = Build.Obj("receiver", null);
+		GameObject closed = Build.Obj("closed", receiver.transform);
 		receiver.AddComponent<DeactivateObjsOnClick>().objsToDeactivate = new[] { closed };
-		GameObject text = TestWorld.Obj("Countdown");
+		GameObject text = Build.Obj("Countdown", null);
 		text.SetActive(false);
 		text.AddComponent<GUIText>();
 		Countdown countdown = text.AddComponent<Countdown>();

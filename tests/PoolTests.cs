@@ -1,3 +1,4 @@
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -7,15 +8,15 @@ public class PoolTests
 	public void PooledKnightsPointAtTheirOwnChildrenAndThePoolSwitchesOffAFrameLater()
 	{
 		TestWorld.Fresh();
-		GameObject assets = TestWorld.Obj("assets");
+		GameObject assets = Build.Obj("assets", null);
 		assets.SetActive(false);
-		GameObject prefab = TestWorld.Obj("Knight", assets.transform);
-		GameObject bar = TestWorld.Obj("green bar", prefab.transform);
+		GameObject prefab = Build.Obj("Knight", assets.transform);
+		GameObject bar = Build.Obj("green bar", prefab.transform);
 		Knight knight = prefab.AddComponent<Knight>();
 		knight.greenBar = bar;
 		knight.anim = prefab.AddComponent<Animator>();
 
-		GameObject poolerObject = TestWorld.Obj("KnightPooler");
+		GameObject poolerObject = Build.Obj("KnightPooler", null);
 		poolerObject.SetActive(false);
 		ObjectPooler pooler = poolerObject.AddComponent<ObjectPooler>();
 		pooler.pooledObject = prefab;

@@ -1,3 +1,4 @@
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -7,8 +8,8 @@ public class SavesTests
 	public void SettingsAndProgressSurviveASaveAndAFreshStart()
 	{
 		TestWorld.Fresh();
-		GameObject toggle = TestWorld.Obj("SoundToggle");
-		GameObject offImage = TestWorld.Obj("off", toggle.transform);
+		GameObject toggle = Build.Obj("SoundToggle", null);
+		GameObject offImage = Build.Obj("off", toggle.transform);
 		toggle.AddComponent<SoundToggle>().offImage = offImage;
 		Host.Frame();
 		Assert.False(offImage.activeSelf);
@@ -20,7 +21,7 @@ public class SavesTests
 
 		TestWorld.Restart();
 		Assert.True(Settings.soundOn);
-		TestWorld.Obj("GameStartSetup").AddComponent<GameStartSetup>();
+		Build.Obj("GameStartSetup", null).AddComponent<GameStartSetup>();
 		Assert.False(Settings.soundOn);
 		Assert.True(Settings.musicOn);
 		Assert.Equal(7, SaveManager.LoadLevel());

@@ -9,10 +9,6 @@ using Xunit;
 
 public class SlipTests
 {
-	static LevelGenerator Generator => Prefabs.Generator.GetComponent<LevelGenerator>();
-
-	static GameObject Master() => Prefabs.Place(Generator.gameMasterPrefab);
-
 	/// <summary>BaseScene with nothing to generate (no level flag set) and the permanent objects.</summary>
 	static void EmptyBaseScene()
 	{
@@ -26,7 +22,7 @@ public class SlipTests
 	{
 		EmptyBaseScene();
 		Castle[] castles = TestWorld.Castles(sites);
-		Master();
+		TestWorld.Master();
 		Game.Wait(0.1f);
 		return castles;
 	}
@@ -36,11 +32,7 @@ public class SlipTests
 		for (int i = 0; i < 900 && !done(); i++) Host.Frame();
 	}
 
-	static void Tap(GameObject g)
-	{
-		Vector3 p = Camera.main.WorldToScreenPoint(g.transform.position);
-		Game.Tap(p.x, p.y);
-	}
+	static void Tap(GameObject g) => TestWorld.Tap(g.transform.position);
 
 	[Fact]
 	public void GameMasterListsTheOtherCastlesNearestFirstByTheWalkFromEdgeToEdge()
@@ -48,11 +40,11 @@ public class SlipTests
 		// Castles learn their radius in Start, which needs a GameMaster's poolers: one is there while they
 		// start (it finds no castles), and the one made after them links them.
 		EmptyBaseScene();
-		Master();
+		TestWorld.Master();
 		Castle[] c = TestWorld.Castles((0, 0, Factions.Green, 0), (0, -5, Factions.Red, 0), (3, 0, Factions.Gray, 0));
 		Host.Frame();
 		Assert.Equal(0.5f, c[0].collRadius);
-		Master();
+		TestWorld.Master();
 		Assert.Equal(new[] { (c[2], 2f), (c[1], 4f) }, c[0].otherCastles.Select(o => (o.castle, o.distance)));
 	}
 
@@ -60,7 +52,7 @@ public class SlipTests
 	{
 		Game.Start(4);
 		Prefabs.Place(Prefabs.NeedsToBeInEveryScene);
-		return Master().GetComponent<GameMaster>().rewardedAd;
+		return TestWorld.Master().GetComponent<GameMaster>().rewardedAd;
 	}
 
 	[Fact]

@@ -36,18 +36,23 @@ static class TestWorld
 		PlayerPrefs.path = PrefsFile;
 	}
 
-	public static GameObject Obj(string name, Transform parent = null)
+	public static LevelGenerator Generator => Example.Prefabs.Generator.GetComponent<LevelGenerator>();
+
+	/// <summary>The GameMaster placed from the example's prefab; it links the castles already there.</summary>
+	public static GameObject Master() => Example.Prefabs.Place(Generator.gameMasterPrefab);
+
+	/// <summary>A tap on the screen point over this world point.</summary>
+	public static void Tap(Vector3 world)
 	{
-		var g = new GameObject(name);
-		if (parent) g.transform.parent = parent;
-		return g;
+		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		Example.Game.Tap(p.x, p.y);
 	}
 
 	/// <summary>Castles of the example's prefab at these places, named and set up as LevelGenerator does
 	/// (start type 1, Medium, starts full with 75 knights).</summary>
 	public static Castle[] Castles(params (float x, float y, Factions faction, int type)[] sites) => sites.Select((s, i) =>
 	{
-		GameObject site = Object.Instantiate(Example.Prefabs.Generator.GetComponent<LevelGenerator>().castlePrefab, new Vector3(s.x, s.y, 0), Quaternion.identity);
+		GameObject site = Object.Instantiate(Generator.castlePrefab, new Vector3(s.x, s.y, 0), Quaternion.identity);
 		site.name = "Castle" + i;
 		Castle castle = site.transform.Find("castle").GetComponent<Castle>();
 		castle.faction = s.faction;
