@@ -767,8 +767,8 @@ public class Castle : MonoBehaviour {
 							DeactivateKnight (knightStreams [i], knightStreams [i].knights.Count - 1);
 						} 
 					} else {																													// Otherwise remove the empty stream
-						RemoveKnightStream (knightStreams [i]);
 						Destroy (knightStreams [i].gameObject);
+						RemoveKnightStream (knightStreams [i]);
 						CheckState ();
 						// Returning here stops the loop for this frame, because the list has just
 						// been modified.
@@ -902,6 +902,7 @@ public class Castle : MonoBehaviour {
 							ApplyDamage (kFaction, kDamage + 1);
 							if (knightCount < 1) {
 								ChangeFaction (kFaction);
+								knightCount = 10;
 							}	
 						}
 					}
