@@ -19,6 +19,7 @@ public class SortingOrderHandler : MonoBehaviour {
 
 	private void Start () {
 		sortLayerId = SortingLayer.NameToID (sortLayer);
+		spriteRenderer = GetComponent<SpriteRenderer> ();
 		if (transform.Find ("GroundContact") != null) {
 			groundContact = transform.Find ("GroundContact");
 		}
@@ -29,7 +30,6 @@ public class SortingOrderHandler : MonoBehaviour {
 				SpriteRenderer[] renderers = GetComponentsInChildren<SpriteRenderer> (true);
 				SetupSortingOrder (renderers);
 			} else {
-				spriteRenderer = GetComponent<SpriteRenderer> ();
 				if (groundContact != null) {
 					spriteRenderer.sortingOrder = (int)(groundContact.position.y * -1000);
 				} else if (usePivotPos) {
@@ -96,6 +96,8 @@ public class SortingOrderHandler : MonoBehaviour {
 		}
 		if (groundContact != null) {
 			spriteRenderer.sortingOrder = (int)(groundContact.position.y * -1000);
+		} else if (usePivotPos) {
+			spriteRenderer.sortingOrder = (int)(transform.position.y * -1000);
 		} else {
 			spriteRenderer.sortingOrder = (int)(spriteRenderer.bounds.min.y * -1000);
 		}

@@ -110,5 +110,13 @@ public class LooksTests
 		Settings.gamePaused = false;
 		Game.Wait(1.5f);
 		Assert.Equal(2, mover.transform.position.x, 3);
+
+		// A dynamic sprite left unsorted at start sorts by its bottom (the blank sprite is a unit square) every frame.
+		GameObject walker = Build.Obj("Walker", null, 0, -0.5f);
+		SpriteRenderer walkerSprite = walker.AddComponent<SpriteRenderer>();
+		SortingOrderHandler dynamic = walker.AddComponent<SortingOrderHandler>();
+		dynamic.isStatic = dynamic.setupOnStart = false;
+		Host.Frame();
+		Assert.Equal(1000, walkerSprite.sortingOrder);
 	}
 }
