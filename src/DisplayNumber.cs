@@ -129,9 +129,8 @@ public class DisplayNumber : MonoBehaviour {
 			for(int k=0; k<numberList.Count; k++){
 				if(k < sprites[i].Count)
 				{
-					// Tests the first number for both groups, so a zero first number also shows
-					// the second as minus sprites.
-					if (minusInsteadZero && number == 0)
+					// Each group shows minus sprites when its own number is zero.
+					if (minusInsteadZero && (i == 0 ? number : secondNumber) == 0)
 					{
 						sprites[i][k].GetComponent<SpriteRenderer>().sprite = minus;
 					}
@@ -149,14 +148,8 @@ public class DisplayNumber : MonoBehaviour {
 						// Extra width offset leaves the anchor slot free for the slash.
 						go.transform.position = transform.position + new Vector3(-numberW*numberScale*k -numberW*numberScale, 0.0f, 0.0f);
 					}
-					else
-					{
-						// Second number's units digit lands at the far right, e.g. 3 digits put
-						// k=0 at +3 widths.
-						go.transform.position = transform.position + new Vector3(numberW*numberScale*(numberList.Count-k), 0.0f, 0.0f);
-					}
 					SpriteRenderer spriteRenderer = go.AddComponent<SpriteRenderer>();
-					if (minusInsteadZero && number == 0)
+					if (minusInsteadZero && (i == 0 ? number : secondNumber) == 0)
 					{
 						spriteRenderer.sprite = minus;
 					} 
@@ -169,11 +162,21 @@ public class DisplayNumber : MonoBehaviour {
 					spriteRenderer.sortingOrder = sortOrder;
 					sprites[i].Add(go);
 				}
+				if (i == 1)
+				{
+					// Second number's units digit lands at the far right, e.g. 3 digits put
+					// k=0 at +3 widths; reused digits move too when the length changes.
+					sprites[i][k].transform.position = transform.position + new Vector3(numberW*numberScale*(numberList.Count-k), 0.0f, 0.0f);
+				}
 				sprites[i][k].transform.localScale = new Vector3(numberScale, numberScale, numberScale);
 			}
 		}
 
-		// A new slash object is made on every call.
+		// The slash object is made on the first call only.
+		if (transform.Find("Slash") != null)
+		{
+			return;
+		}
 		GameObject gobj = new GameObject("Slash");
 		SpriteRenderer spriteR = gobj.AddComponent<SpriteRenderer>();
 		spriteR.sprite = slash;

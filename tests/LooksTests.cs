@@ -39,6 +39,7 @@ public class LooksTests
 		Assert.Equal("7", Game.Shown(display));
 		display.SetNumber(0);
 		Assert.Equal("-", Game.Shown(display));
+		display.SetNumberSlashNumber(3, 5);
 		display.SetNumberSlashNumber(3, 12);
 		Host.Frame();
 		Assert.Equal("3/12", Game.Shown(display));
