@@ -112,10 +112,10 @@ public class ObjectPooler : MonoBehaviour {
 			}
 
 			if(!pooledObjects[i].activeInHierarchy){
-				// Resets rotation and scale to the prefab values, so ApplySettings scaling is not
-				// kept on reuse.
+				// Resets rotation and scale to the prefab values with the pool's scale applied, as
+				// ApplySettings and growing give.
 				pooledObjects[i].transform.rotation = pooledObject.transform.rotation;
-				pooledObjects[i].transform.localScale = pooledObject.transform.localScale;
+				pooledObjects[i].transform.localScale = pooledObject.transform.localScale * objScale;
 				return pooledObjects[i];
 			}
 		}
@@ -136,8 +136,8 @@ public class ObjectPooler : MonoBehaviour {
 				}
 			}
 			SetupChildren(newObj.transform);
-			newObj.transform.localScale *= objScale;
 		}
+		newObj.transform.localScale *= objScale;
 		// Returned inactive, like a reused object; the caller activates it.
 		newObj.SetActive (false);
 		pooledObjects.Add (newObj);

@@ -36,5 +36,10 @@ public class PoolTests
 		Assert.Same(first.transform, copy.greenBar.transform.parent);
 		Assert.Same(first.GetComponent<Animator>(), copy.anim);
 		Assert.Equal("Knight", first.name);
+
+		// A reused object keeps the pool's applied scale.
+		pooler.SetScale(2);
+		pooler.ApplySettings();
+		Assert.Equal(2f, pooler.GetPooledObject().transform.localScale.x);
 	}
 }
