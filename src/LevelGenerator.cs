@@ -245,7 +245,7 @@ public partial class LevelGenerator : MonoBehaviour
                 }
                 // The flow direction is down, turned by the chosen rotation.
                 Vector2 dir = Quaternion.Euler(0, rotY, rotationZ) * -Vector3.up;
-                if(Physics2D.Raycast(pos, dir, 1 << LayerMask.NameToLayer("Obstacle")))
+                if(Physics2D.Raycast(pos, dir, Mathf.Infinity, 1 << LayerMask.NameToLayer("Obstacle")))
                 {
                     // something is in the way
                     i--;
@@ -1091,7 +1091,7 @@ public partial class LevelGenerator : MonoBehaviour
                                 // A clustered tree lands 0.2 to 0.4 from its anchor, which is just
                                 // beyond treeRadius.
                                 float intDis = Random.Range(treeRadius, treeRadius + 0.2f);
-                                Vector2 intPos = (Vector2)trees[numAcceptedTrees - 1].position;
+                                Vector2 intPos = (Vector2)trees[trees.Count - 1].position;
                                 Vector2 moveDir = new Vector2(Random.Range(-1f, 1f), Random.Range(-1f, 1f));
                                 pos = intPos + Vector2.ClampMagnitude(moveDir.normalized, intDis);
 
