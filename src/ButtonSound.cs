@@ -12,7 +12,7 @@ public class ButtonSound : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Makes the hover sound play once per entry until the touch moves away.
+	/// Makes the hover sound play once per entry until the touch moves away or ends.
 	/// </summary>
 	bool hover = false;
 
@@ -42,6 +42,7 @@ public class ButtonSound : MonoBehaviour {
 
 	public void OnTouchEnded()
 	{
+		hover = false;
 		// Skipped when the button was disabled during the touch, for example by its own handler.
 		if(base.isActiveAndEnabled && Settings.soundOn && buttonUpSound!=null)
 		{

@@ -140,16 +140,20 @@ public class GameSceneTouchManager : MonoBehaviour {
 					if(hit.transform.tag == "Castle" && hit.transform.gameObject != start) {
 						
 						Vector2 vector = (Vector2)(start.transform.position - hit.transform.position);
-						// The castle under the finger is highlighted only when no obstacle lies
-						// between it and the start castle.
+						// The castle under the finger is highlighted when no obstacle lies between
+						// it and the start castle, and shows the blocked highlight otherwise.
 						RaycastHit2D raycastHit = Physics2D.Raycast(hit.transform.position, vector, vector.magnitude, obstacleLayers);
 				
 						if(!raycastHit){
 							EnableHighlight(hit.transform.position);
+							DisableBlockedHighlight();
+						} else {
+							EnableBlockedHighlight(hit.transform.position);
 						}
 					}
 				} else {
 					DisableHighlight();
+					DisableBlockedHighlight();
 				}
 			} else if(cutLine != null) {
 				Vector2 touchPos = Camera.main.ScreenToWorldPoint(pos);
@@ -207,6 +211,7 @@ public class GameSceneTouchManager : MonoBehaviour {
 				
 				Destroy(arrow);	
 				DisableHighlight();		
+				DisableBlockedHighlight();
 			} else if(cutLine != null) {
 				Vector2 touchPos = Camera.main.ScreenToWorldPoint(pos);
 				Vector2 diff = (touchPos) - cutStartPos;			

@@ -72,8 +72,8 @@ public class Knight : MonoBehaviour {
 		redBar.SetActive(true);
 		
 		lastInvokeTime = Time.time;
-		// Earlier Invoke calls are not cancelled, so a previous timer can hide the bar early.
-		// lastInvokeTime records the most recent call.
+		// An earlier timer is cancelled, so only the most recent call hides the bar.
+		CancelInvoke("HideHealthBar");
 		Invoke("HideHealthBar", hideTime);
 	}
 	

@@ -59,10 +59,12 @@ public class RandomReward : MonoBehaviour {
 		numAsList = new List<int>();
 		List<int> newNumAsList = IntToList(rewardAmount);
 		List<int> maxNumAsList = IntToList(maxNumber);
-		// A shorter number is padded with a single leading zero so it fills every display.
+		// A shorter number is padded with leading zeros so it fills every display.
 		if(newNumAsList.Count < maxNumAsList.Count){
 			numAsList.AddRange(newNumAsList);
-			numAsList.Add (0);
+			while(numAsList.Count < maxNumAsList.Count){
+				numAsList.Add (0);
+			}
 		}else{
 			numAsList = newNumAsList;
 		}

@@ -28,6 +28,7 @@ public class TouchManager : MonoBehaviour {
 			} else {
 				if (lastTouch != null) {
 					lastTouch.SendMessage ("OnTouchMovedAway", SendMessageOptions.DontRequireReceiver);
+					lastTouch = null;
 				}
 			}
 		} else if (phase == TouchPhase.Ended) {
