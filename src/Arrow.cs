@@ -49,7 +49,7 @@ public class Arrow : MonoBehaviour {
 
         if (Settings.soundOn)
         {
-            GameObject sound = this.arrowSwooshPooler.GetPooledObject();
+            GameObject sound = arrowSwooshPooler.GetPooledObject();
             sound.SetActive(true);
             sound.SendMessage("PlayIt");
         }
@@ -82,7 +82,7 @@ public class Arrow : MonoBehaviour {
                 {
                     if (Settings.soundOn)
                     {
-                        GameObject sound = this.arrowSoundPooler.GetPooledObject();
+                        GameObject sound = arrowSoundPooler.GetPooledObject();
                         sound.SetActive(true);
                         sound.SendMessage("PlayIt");
                     }

@@ -44,7 +44,7 @@ public class ButtonSound : MonoBehaviour {
 	{
 		hover = false;
 		// Skipped when the button was disabled during the touch, for example by its own handler.
-		if(base.isActiveAndEnabled && Settings.soundOn && buttonUpSound!=null)
+		if(isActiveAndEnabled && Settings.soundOn && buttonUpSound!=null)
 		{
 			audioSource.clip = buttonUpSound;
 			audioSource.Play();

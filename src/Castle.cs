@@ -254,7 +254,7 @@ public class Castle : MonoBehaviour {
 		upgIcons [upgTypeInt].SetActive (true);                                     		// Turn it on
 		// Insignia n - 1 is shown for n purchases; purchase counts above insignias.Length are not
 		// handled.
-		GameObject insignia = (GameObject)Instantiate (insignias [upgsPurchased[upgTypeInt] - 1], upgIcons [upgTypeInt].transform.position, Quaternion.identity);							// (upgradesDone - 1) because for upgrade cnt of 1, we need the insignia in 0 index
+		GameObject insignia = Instantiate (insignias [upgsPurchased[upgTypeInt] - 1], upgIcons [upgTypeInt].transform.position, Quaternion.identity);							// (upgradesDone - 1) because for upgrade cnt of 1, we need the insignia in 0 index
 		insignia.transform.parent = upgIcons [upgTypeInt].transform;										// Assign its parent to the icon
 		insignia.transform.localScale = Vector3.one;
 		// Insignias to the left are turned 180 degrees on Y so they face away from the castle.
@@ -777,7 +777,7 @@ public class Castle : MonoBehaviour {
 					if (knightStreams [i].lerpDist == 1) {								// If the condition below is not met, then the stream needs to switch back to battle mode
 						// A retreat that ends short of the castle was a push, so the stream goes
 						// back to battle.
-						if ((Vector2)knightStreams [i].targetPos != (Vector2)myTransform.position) {
+						if (knightStreams [i].targetPos != (Vector2)myTransform.position) {
 							if (knightStreams [i].enemyStream != null) {
 								knightStreams [i].mode = KnightStreamModes.BattleStream;
 							} else {
@@ -1892,7 +1892,7 @@ public class Castle : MonoBehaviour {
 			// frame.
 			DestroyImmediate (flagInstance);
 		}
-		flag = (GameObject)Instantiate (flag, transform.position, Quaternion.identity);							// Instantiate the flag on top of the castle
+		flag = Instantiate (flag, transform.position, Quaternion.identity);							// Instantiate the flag on top of the castle
 		flag.transform.parent = transform;
 		flag.name = "Flag";
 		flag.transform.localScale = Vector3.one;

@@ -17,7 +17,7 @@ public class Countdown : MonoBehaviour {
 	private void OnEnable()
 	{
 		// Reset on each enable so a reactivated countdown starts again from startSeconds.
-		this.counter = startSeconds;
+		counter = startSeconds;
 		myGuiText = GetComponent<GUIText>();
 		myGuiText.text = counter.ToString();
 	}

@@ -70,7 +70,7 @@ public class DisplayNumber : MonoBehaviour {
 				if (k > 0) {
 					// Each added digit beyond the first moves the anchor right by half a width,
 					// keeping the number roughly centred.
-					this.transform.position += new Vector3(numberW/2*numberScale, 0, 0);
+					transform.position += new Vector3(numberW/2*numberScale, 0, 0);
 				}
 				SpriteRenderer spriteRenderer = go.AddComponent<SpriteRenderer>();
 				if (minusInsteadZero && number == 0)

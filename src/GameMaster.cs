@@ -236,8 +236,7 @@ public class GameMaster : MonoBehaviour {
 
 	private void AddCastleToLists(Castle castle){
 		castles.Add(castle);
-		Factions fac = castle.faction;
-		switch(fac){
+		switch(castle.faction){
 		case Factions.Gray:
 			grayCastles.Add(castle);
 			break;

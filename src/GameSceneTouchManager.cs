@@ -93,7 +93,7 @@ public class GameSceneTouchManager : MonoBehaviour {
 				
 				// Each drag gets a fresh arrow, and any arrow left from an earlier touch is
 				// destroyed first.
-				arrow = (GameObject)Instantiate(arrowPrefab, start.transform.position, Quaternion.identity);		
+				arrow = Instantiate(arrowPrefab, start.transform.position, Quaternion.identity);		
 				arrowLine = arrow.transform.Find("line");
 				arrowTip = arrow.transform.Find("Tip");
 				
@@ -107,10 +107,8 @@ public class GameSceneTouchManager : MonoBehaviour {
 					Destroy(cutLine);
 				}
 				
-				Vector2 touchPos = (Vector2)Camera.main.ScreenToWorldPoint(pos);
-				
-				cutStartPos = touchPos;
-				cutLine = (GameObject)Instantiate(cutLinePrefab, cutStartPos, Quaternion.identity);	
+				cutStartPos = Camera.main.ScreenToWorldPoint(pos);
+				cutLine = Instantiate(cutLinePrefab, cutStartPos, Quaternion.identity);	
 			}
 		}
 		if(phase == TouchPhase.Moved) {	

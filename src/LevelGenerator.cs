@@ -264,11 +264,11 @@ public partial class LevelGenerator : MonoBehaviour
                     Transform streamPart = null;
                     if(snow)
                     {
-                        streamPart = ((GameObject)Instantiate(snowStreamPrefab, pos, Quaternion.identity)).transform;
+                        streamPart = Instantiate(snowStreamPrefab, pos, Quaternion.identity).transform;
                     }
                     else
                     {
-                        streamPart = ((GameObject)Instantiate(streamPrefab, pos, Quaternion.identity)).transform;
+                        streamPart = Instantiate(streamPrefab, pos, Quaternion.identity).transform;
                     }
                     // The part name equals its index in streamparts[i] and streampartcoll[i].
                     // Bridge placement recovers that index by parsing this name.
@@ -384,7 +384,7 @@ public partial class LevelGenerator : MonoBehaviour
                     {
                         continue;
                     }
-                    Castle castle    = ((GameObject)Instantiate(castlePrefab, pos, Quaternion.identity)).transform.Find("castle").GetComponent<Castle>();
+                    Castle castle    = Instantiate(castlePrefab, pos, Quaternion.identity).transform.Find("castle").GetComponent<Castle>();
                     castles.Add(castle.transform.parent);
                     castle.transform.parent.name = "Castle" + i;
                     // The min and max start at 0, so the box always includes the origin even if
@@ -637,11 +637,11 @@ public partial class LevelGenerator : MonoBehaviour
                 if(desert)
                 {
                     // Desert maps use only the first two mountain prefabs.
-                    mountainInstance = (GameObject)Instantiate(mountainPrefabs[Random.Range(0, 2)], pos, Quaternion.identity);
+                    mountainInstance = Instantiate(mountainPrefabs[Random.Range(0, 2)], pos, Quaternion.identity);
                 }
                 else
                 {
-                    mountainInstance = (GameObject)Instantiate(mountainPrefabs[Random.Range(0, mountainPrefabs.Length)], pos, Quaternion.identity);
+                    mountainInstance = Instantiate(mountainPrefabs[Random.Range(0, mountainPrefabs.Length)], pos, Quaternion.identity);
                 }
                 // Scale is set before parenting, and envRoot is unscaled.
                 mountainInstance.transform.localScale = Vector3.one * rndScl;
@@ -676,7 +676,7 @@ public partial class LevelGenerator : MonoBehaviour
                 {
                     continue;
                 }
-                GameObject ginstance = (GameObject)Instantiate(grassPrefabs[Random.Range(0, grassPrefabs.Length)], pos, Quaternion.identity);
+                GameObject ginstance = Instantiate(grassPrefabs[Random.Range(0, grassPrefabs.Length)], pos, Quaternion.identity);
                 ginstance.transform.parent = envRoot.transform;
                 grass.Add(ginstance.transform);
                 i++;
@@ -784,7 +784,7 @@ public partial class LevelGenerator : MonoBehaviour
                 {
                     continue;
                 }
-                GameObject rinstance = (GameObject)Instantiate(rockPrefabs[Random.Range(0, rockPrefabs.Length)], pos, Quaternion.identity);
+                GameObject rinstance = Instantiate(rockPrefabs[Random.Range(0, rockPrefabs.Length)], pos, Quaternion.identity);
                 rinstance.transform.localScale = Vector3.one * rndScl;
                 if(Random.Range(0, 2) == 0)
                 {
@@ -890,7 +890,7 @@ public partial class LevelGenerator : MonoBehaviour
                 {
                     continue;
                 }
-                GameObject linstance = (GameObject)Instantiate(logPrefab, pos, Quaternion.identity);
+                GameObject linstance = Instantiate(logPrefab, pos, Quaternion.identity);
                 linstance.transform.localScale = Vector3.one * rndScl;
                 if(Random.Range(0, 2) == 0)
                 {
@@ -1002,7 +1002,7 @@ public partial class LevelGenerator : MonoBehaviour
                 {
                     continue;
                 }
-                GameObject sinstance = (GameObject)Instantiate(stumpPrefab, pos, Quaternion.identity);
+                GameObject sinstance = Instantiate(stumpPrefab, pos, Quaternion.identity);
                 sinstance.transform.localScale = Vector3.one * rndScl;
                 if(Random.Range(0, 2) == 0)
                 {
@@ -1223,29 +1223,29 @@ public partial class LevelGenerator : MonoBehaviour
                             {
                                 if (snow)
                                 {
-                                    treeInstance = (GameObject)Instantiate(snowTreePrefabs[Random.Range(0, snowTreePrefabs.Length)], pos, Quaternion.identity);
+                                    treeInstance = Instantiate(snowTreePrefabs[Random.Range(0, snowTreePrefabs.Length)], pos, Quaternion.identity);
                                 }
                                 else
                                 {
                                     if (desert)                                
                                     {
-                                        treeInstance = (GameObject)Instantiate(palmTreePrefabs[Random.Range(0, palmTreePrefabs.Length)], pos, Quaternion.identity);
+                                        treeInstance = Instantiate(palmTreePrefabs[Random.Range(0, palmTreePrefabs.Length)], pos, Quaternion.identity);
                                     }
                                     else
                                     {
-                                        treeInstance = (GameObject)Instantiate(treePrefabs[Random.Range(0, treePrefabs.Length)], pos, Quaternion.identity);
+                                        treeInstance = Instantiate(treePrefabs[Random.Range(0, treePrefabs.Length)], pos, Quaternion.identity);
                                     }
                                 }
                             }
                             else
                             {
-                                treeInstance = (GameObject)Instantiate(treePrefabs[tp], pos, Quaternion.identity);
+                                treeInstance = Instantiate(treePrefabs[tp], pos, Quaternion.identity);
                                 Debug.Log("using opt settings");
                             }
                         
                             if (pos.x < minX - 0.4f || pos.x > maxX + 0.4f || pos.y < minY - 85f || pos.y > maxY + 0.2f)
                             {
-                            Object.DestroyImmediate(treeInstance.GetComponent<BoxCollider2D>());
+                            DestroyImmediate(treeInstance.GetComponent<BoxCollider2D>());
                             }
                             treeInstance.transform.localScale = Vector3.one * rndScl;
                             treeInstance.transform.parent = envRoot.transform;
@@ -1374,7 +1374,7 @@ public partial class LevelGenerator : MonoBehaviour
             {
                 // Random.Range with int bounds excludes the upper bound. An area of one castle
                 // gets 1 attempt, and larger areas get 1 or 2, never more.
-                int bridgesToBeGenerated = Mathf.Clamp((int)Random.Range(1, connectedCastles[i].Count + 1), 1, 2);
+                int bridgesToBeGenerated = Mathf.Clamp(Random.Range(1, connectedCastles[i].Count + 1), 1, 2);
                 for(int attempt = 0; attempt < bridgesToBeGenerated; attempt++)
                 {
                     for (int j = 0; j < castles.Count; j++)
@@ -1443,7 +1443,7 @@ public partial class LevelGenerator : MonoBehaviour
                                         // pair are then rolled back and the pair is given up.
                                         if (bridgePlaces.Find(b => Vector2.Distance(b.position, bridgePos) < 0.45f) == null)
                                         {
-                                            GameObject bridgeInstance = (GameObject)Instantiate(bridgePrefab, bridgePos, Quaternion.identity);
+                                            GameObject bridgeInstance = Instantiate(bridgePrefab, bridgePos, Quaternion.identity);
                                             // Vector2.Angle is unsigned, so the sign is flipped
                                             // for paths pointing right. This turns the bridge's up
                                             // axis onto the path direction.
@@ -1823,8 +1823,8 @@ public partial class LevelGenerator : MonoBehaviour
                 }
                 if(exitPillars)
                 {
-                    GameObject pillarU = (GameObject)Instantiate(pillarPrefab, b.position + b.up.normalized * xOffset, Quaternion.identity);
-                    GameObject pillarD = (GameObject)Instantiate(pillarPrefab, b.position - b.up.normalized * yOffset, Quaternion.identity);
+                    GameObject pillarU = Instantiate(pillarPrefab, b.position + b.up.normalized * xOffset, Quaternion.identity);
+                    GameObject pillarD = Instantiate(pillarPrefab, b.position - b.up.normalized * yOffset, Quaternion.identity);
                     pillarU.name = "Pillar";
                     pillarD.name = "Pillar";
                     if(decrease)
@@ -1962,7 +1962,7 @@ public partial class LevelGenerator : MonoBehaviour
                 {
                     // AI factions are numbered from 2 in spawn order.
                     Factions faction = (Factions)(i + 2);
-                    GameObject aiInstance                = (GameObject)Instantiate(aiPrefab);
+                    GameObject aiInstance                = Instantiate(aiPrefab);
                     aiInstance.GetComponent<AI>().faction = faction;
                     aiInstance.name = "AI";
                     castles[aiInitialCastle].Find("castle").GetComponent<Castle>().faction = faction;
@@ -2081,21 +2081,20 @@ public partial class LevelGenerator : MonoBehaviour
         Vector2 complPathPoint1 = Vector2.zero;
         Vector2 complPathPoint2 = Vector2.zero;
 
-        bool exitIntersection = LineIntersectionPoint(upperTopLeft, upperBottomLeft, lowerTopRight, lowerBottomRight, out intersectPoint);
-        if (exitIntersection)
+        if (LineIntersectionPoint(upperTopLeft, upperBottomLeft, lowerTopRight, lowerBottomRight, out intersectPoint))
         {
 
             // The near side is the pair of corners that are closer together, which decides the
             // direction of the offset.
             if (Vector2.Distance(upperTopLeft, lowerTopRight) < Vector2.Distance(upperBottomLeft, lowerBottomRight))
             {
-                complPathPoint1 = lowerTopRight + ((lowerBottomRight) - lowerTopRight) * 0.5f - (Vector2)lowerBridge.up * (collSizeX * 0.25f);
-                complPathPoint2 = upperTopLeft + ((Vector2)upperBottomLeft - (Vector2)upperTopLeft) * 0.5f - (Vector2)upperBridge.up * (collSizeX * 0.25f);
+                complPathPoint1 = lowerTopRight + (lowerBottomRight - lowerTopRight) * 0.5f - (Vector2)lowerBridge.up * (collSizeX * 0.25f);
+                complPathPoint2 = upperTopLeft + (upperBottomLeft - upperTopLeft) * 0.5f - (Vector2)upperBridge.up * (collSizeX * 0.25f);
             }
             else
             {
-                complPathPoint1 = lowerTopRight + ((lowerBottomRight) - lowerTopRight) * 0.5f + (Vector2)lowerBridge.up * (collSizeX * 0.25f);
-                complPathPoint2 = upperTopLeft + ((Vector2)upperBottomLeft - (Vector2)upperTopLeft) * 0.5f + (Vector2)upperBridge.up * (collSizeX * 0.25f);
+                complPathPoint1 = lowerTopRight + (lowerBottomRight - lowerTopRight) * 0.5f + (Vector2)lowerBridge.up * (collSizeX * 0.25f);
+                complPathPoint2 = upperTopLeft + (upperBottomLeft - upperTopLeft) * 0.5f + (Vector2)upperBridge.up * (collSizeX * 0.25f);
             }
             // Points are returned in collTr's local space, ready for SetPath.
             intersectPoint = (Vector2)collTr.InverseTransformPoint(intersectPoint);

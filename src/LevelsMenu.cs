@@ -51,7 +51,7 @@ public class LevelsMenu : MonoBehaviour {
 		for(int n = 0 ; n < pages.Count ; n ++){
 			for(int r = 0 ; r < rowCnt ; r ++){
 				for(int i = 0 ; i < btnsOnRowCnt ; i ++){
-					GameObject obj = Instantiate(levelButton , spawnPos.position + new Vector3((btnW+offset)*i ,-(btnH+offset)*r , 0), Quaternion.identity) as GameObject;
+					GameObject obj = Instantiate(levelButton , spawnPos.position + new Vector3((btnW+offset)*i ,-(btnH+offset)*r , 0), Quaternion.identity);
 					DisplayNumber num2 = obj.transform.Find("DisplayNumber").GetComponent<DisplayNumber>();
 					// Detaching and reattaching the number resets its parent link.
 					num2.transform.parent = null;

@@ -35,7 +35,7 @@ public class Mine : MonoBehaviour {
 		}
 		// The flag prefab is picked by the faction's enum value, so flags must be ordered to match
 		// Factions.
-		flag = Instantiate(flags[(int)faction], transform.position, Quaternion.identity) as GameObject;
+		flag = Instantiate(flags[(int)faction], transform.position, Quaternion.identity);
 		flag.transform.parent = transform;
 		flag.transform.localScale = Vector3.one;
 		flag.SetActive (true);

@@ -26,7 +26,7 @@ public class ObjectPooler : MonoBehaviour {
 
 			// Created far off screen so they do not appear during the one frame before they are
 			// deactivated.
-			GameObject newObj = Instantiate(pooledObject, new Vector3(0,50,0), Quaternion.identity) as GameObject;
+			GameObject newObj = Instantiate(pooledObject, new Vector3(0,50,0), Quaternion.identity);
 			newObj.name = pooledObject.name;
 			if(isKnightPooler){
 				knightScripts.Add (newObj.GetComponent<Knight>());
@@ -120,7 +120,7 @@ public class ObjectPooler : MonoBehaviour {
 			}
 		}
 
-		GameObject newObj = Instantiate(pooledObject) as GameObject;
+		GameObject newObj = Instantiate(pooledObject);
 		newObj.name = pooledObject.name;
 		if(isKnightPooler){
 			knightScripts.Add (newObj.GetComponent<Knight>());

@@ -39,7 +39,7 @@ public class RandomReward : MonoBehaviour {
 		maxFirstNum = maxNumAsList[maxNumAsList.Count-1];
 		// Display i shows the digit i places up, counting from the right.
 		for(int i = maxNumAsList.Count-1 ; i >= 0 ; i --){
-			GameObject go = Instantiate(displayPrefab, numPos.position + Vector3.right*(numWidth*i), Quaternion.identity) as GameObject;
+			GameObject go = Instantiate(displayPrefab, numPos.position + Vector3.right*(numWidth*i), Quaternion.identity);
 			go.transform.parent = transform;
 			displays.Add(go.GetComponent<GUIText>());
 		}

@@ -27,8 +27,7 @@ public class SortingOrderHandler : MonoBehaviour {
 			if (relativeOrder) {
 				// relativeOrder keeps each child's authored order and adds the height-based
 				// offset, so the parts keep their stacking.
-				SpriteRenderer[] renderers = GetComponentsInChildren<SpriteRenderer> (true);
-				SetupSortingOrder (renderers);
+				SetupSortingOrder (GetComponentsInChildren<SpriteRenderer> (true));
 			} else {
 				if (groundContact != null) {
 					spriteRenderer.sortingOrder = (int)(groundContact.position.y * -1000);
