@@ -93,7 +93,7 @@ namespace Example
 			{
 				k.castleTypes = Enum.GetNames(typeof(CastleTypes)).Select(n => Art(n, t).Inactive()).ToArray();
 				k.archerSpawnpoints = spawns.Select((p, i) => Obj("ArcherSpawnpoint" + i, t, p[0], p[1]).transform).ToArray();
-				k.upgIcons = Enum.GetNames(typeof(UpgTypes)).Take(7).Select((n, i) => Obj(n + "Icon", t, icons[i][0], icons[i][1]).Inactive()).ToList();
+				k.upgIcons = Enum.GetNames(typeof(UpgTypes)).Take((int)UpgTypes.Count).Select((n, i) => Obj(n + "Icon", t, icons[i][0], icons[i][1]).Inactive()).ToList();
 				k.rangeCircle = Art("rangeCircle", t).Inactive();
 				k.nextRangeCircle = Art("nextRangeCircle", t).Inactive();
 				k.attackSounds = Cue("attackSounds", t);
@@ -247,10 +247,10 @@ namespace Example
 		{
 			GameObject panel = Obj("Upgrades", parent).Z(-2).Inactive();
 			Transform t = panel.transform;
-			string[] names = Enum.GetNames(typeof(UpgTypes)).Take(7).ToArray();
-			var stages = new Upgrade[7][];
-			GameObject[] upg = new GameObject[7], gray = new GameObject[7], locks = new GameObject[7], prices = new GameObject[7];
-			for (int i = 0; i < 7; i++)
+			string[] names = Enum.GetNames(typeof(UpgTypes)).Take((int)UpgTypes.Count).ToArray();
+			var stages = new Upgrade[(int)UpgTypes.Count][];
+			GameObject[] upg = new GameObject[(int)UpgTypes.Count], gray = new GameObject[(int)UpgTypes.Count], locks = new GameObject[(int)UpgTypes.Count], prices = new GameObject[(int)UpgTypes.Count];
+			for (int i = 0; i < (int)UpgTypes.Count; i++)
 			{
 				int n = i;
 				Transform col = Obj(names[i], t, (i - 3) * 0.9f, 0).transform;
@@ -280,8 +280,8 @@ namespace Example
 			GameObject Text(string name) => Obj(name, t).Inactive().Also(g => g.Add<GUIText>());
 			return panel.Add<Upgrades>(u =>
 			{
-				u.archerCntUpgrades = stages[0]; u.archerDmgUpgrades = stages[1]; u.archerRngUpgrades = stages[2]; u.archerFireRUpgrades = stages[3];
-				u.knightDmgUpgrades = stages[4]; u.knightCntUpgrades = stages[5]; u.knightHealthUpgrades = stages[6];
+				u.archerCntUpgrades = stages[(int)UpgTypes.ArcherCnt]; u.archerDmgUpgrades = stages[(int)UpgTypes.ArcherDmg]; u.archerRngUpgrades = stages[(int)UpgTypes.ArcherRng]; u.archerFireRUpgrades = stages[(int)UpgTypes.ArcherFireR];
+				u.knightDmgUpgrades = stages[(int)UpgTypes.KnightDmg]; u.knightCntUpgrades = stages[(int)UpgTypes.KnightCnt]; u.knightHealthUpgrades = stages[(int)UpgTypes.KnightHealth];
 				u.upgObjs = upg; u.grayObjs = gray; u.locks = locks; u.priceBoxes = prices;
 				u.applyUpgObj = Art("Apply", t).Inactive();
 				u.infoBox = info;

@@ -22,7 +22,7 @@ namespace Example
 				Host.Scenes.Add(("LevelGenerator", MenuScenes.CustomLevel));
 				Host.Scenes.Add(("BaseScene", BattleScene.Build));
 				Host.Scenes.Add(("LevelMenu", MenuScenes.LevelMenu));
-				for (int i = 1; i <= 120; i++)
+				for (int i = 1; i <= Settings.levelCount; i++)
 				{
 					string level = i.ToString();
 					Host.Scenes.Add((level, () => Debug.Log("Level " + level + " is an authored scene: its content is not in this repository")));

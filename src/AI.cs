@@ -333,27 +333,27 @@ public class AI : MonoBehaviour {
 			if(myCastles[i].isGoldMine) continue;
 			// Castle count
 			if(myCastles[i].knightCount+5 >= myCastles[i].maxKnightCount &&
-				myCastles[i].upgsPurchased[5] <= upgrades.maxKnightCntUpg &&
-				aiMoney >= upgrades.knightCntUpgrades[myCastles[i].upgsPurchased[5]].price){
-				Upgrade upg = upgrades.knightCntUpgrades[myCastles[i].upgsPurchased[5]];
+				myCastles[i].upgsPurchased[(int)UpgTypes.KnightCnt] <= upgrades.maxKnightCntUpg &&
+				aiMoney >= upgrades.knightCntUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.KnightCnt]].price){
+				Upgrade upg = upgrades.knightCntUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.KnightCnt]];
 				GameMaster.instance.AddMoney(faction, -upg.price);
 				aiMoney -= upg.price;
 				myCastles[i].IncreaseKnightCount(upg.maxKnightCount);
 
 			// Castle Damage
 			} else if(myCastles[i].isAttacking &&
-				myCastles[i].upgsPurchased[4] <= upgrades.maxKnightDmgUpg &&
-				aiMoney >= upgrades.knightDmgUpgrades[myCastles[i].upgsPurchased[4]].price){
-				Upgrade upg = upgrades.knightDmgUpgrades[myCastles[i].upgsPurchased[4]];
+				myCastles[i].upgsPurchased[(int)UpgTypes.KnightDmg] <= upgrades.maxKnightDmgUpg &&
+				aiMoney >= upgrades.knightDmgUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.KnightDmg]].price){
+				Upgrade upg = upgrades.knightDmgUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.KnightDmg]];
 				GameMaster.instance.AddMoney(faction, -upg.price);
 				aiMoney -= upg.price;
 				myCastles[i].IncreaseKnightDamage(upg.knightDamage);
 
 			// Castle health
 			} else if(myCastles[i].isUnderAttack &&
-				myCastles[i].upgsPurchased[6] <= upgrades.maxKnightHealthUpg &&
-				aiMoney >= upgrades.knightHealthUpgrades[myCastles[i].upgsPurchased[6]].price){
-				Upgrade upg = upgrades.knightHealthUpgrades[myCastles[i].upgsPurchased[6]];
+				myCastles[i].upgsPurchased[(int)UpgTypes.KnightHealth] <= upgrades.maxKnightHealthUpg &&
+				aiMoney >= upgrades.knightHealthUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.KnightHealth]].price){
+				Upgrade upg = upgrades.knightHealthUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.KnightHealth]];
 				GameMaster.instance.AddMoney(faction, -upg.price);
 				aiMoney -= upg.price;
 				myCastles[i].IncreaseKnightHealth(upg.knightHealth);
@@ -361,9 +361,9 @@ public class AI : MonoBehaviour {
 			// Turret 
 			} else if(myCastles[i].isUnderAttack){
 
-				if(myCastles[i].upgsPurchased[0] <= upgrades.maxArcherCntUpg &&
-					aiMoney >= upgrades.archerCntUpgrades[myCastles[i].upgsPurchased[0]].price){
-					Upgrade upg = upgrades.archerCntUpgrades[myCastles[i].upgsPurchased[0]];
+				if(myCastles[i].upgsPurchased[(int)UpgTypes.ArcherCnt] <= upgrades.maxArcherCntUpg &&
+					aiMoney >= upgrades.archerCntUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherCnt]].price){
+					Upgrade upg = upgrades.archerCntUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherCnt]];
 					GameMaster.instance.AddMoney(faction, -upg.price);
 					aiMoney -= upg.price;
 					myCastles[i].AddArcher();
@@ -372,21 +372,21 @@ public class AI : MonoBehaviour {
 				// Turret upgrade
 				if(myCastles[i].archers.Count > 0){
 
-						if(myCastles[i].upgsPurchased[1] <= upgrades.maxArcherDmgUpg &&
-							aiMoney >= upgrades.archerDmgUpgrades[myCastles[i].upgsPurchased[1]].price){
-							Upgrade upg = upgrades.archerDmgUpgrades[myCastles[i].upgsPurchased[1]];
+						if(myCastles[i].upgsPurchased[(int)UpgTypes.ArcherDmg] <= upgrades.maxArcherDmgUpg &&
+							aiMoney >= upgrades.archerDmgUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherDmg]].price){
+							Upgrade upg = upgrades.archerDmgUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherDmg]];
 							GameMaster.instance.AddMoney(faction, -upg.price);
 							aiMoney -= upg.price;
 							myCastles[i].IncreaseArcherDamage(upg.archerDamage);
-						} else if(myCastles[i].upgsPurchased[2] <= upgrades.maxArcherRngUpg &&
-							aiMoney >= upgrades.archerRngUpgrades[myCastles[i].upgsPurchased[2]].price){
-							Upgrade upg = upgrades.archerRngUpgrades[myCastles[i].upgsPurchased[2]];
+						} else if(myCastles[i].upgsPurchased[(int)UpgTypes.ArcherRng] <= upgrades.maxArcherRngUpg &&
+							aiMoney >= upgrades.archerRngUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherRng]].price){
+							Upgrade upg = upgrades.archerRngUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherRng]];
 							GameMaster.instance.AddMoney(faction, -upg.price);
 							aiMoney -= upg.price;
 							myCastles[i].IncreaseArcherRange(upg.archerRange);
-						} else if(myCastles[i].upgsPurchased[3] <= upgrades.maxArcherFireRUpg &&
-							aiMoney >= upgrades.archerFireRUpgrades[myCastles[i].upgsPurchased[3]].price){
-							Upgrade upg = upgrades.archerFireRUpgrades[myCastles[i].upgsPurchased[3]];
+						} else if(myCastles[i].upgsPurchased[(int)UpgTypes.ArcherFireR] <= upgrades.maxArcherFireRUpg &&
+							aiMoney >= upgrades.archerFireRUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherFireR]].price){
+							Upgrade upg = upgrades.archerFireRUpgrades[myCastles[i].upgsPurchased[(int)UpgTypes.ArcherFireR]];
 							GameMaster.instance.AddMoney(faction, -upg.price);
 							aiMoney -= upg.price;
 							myCastles[i].IncreaseArcherFireRate(upg.archerFireRate);

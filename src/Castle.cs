@@ -37,7 +37,7 @@ public class Castle : MonoBehaviour {
 	public bool attackerReachedUs;
 	public bool isAttacking;                                          // Is the castle attacking?
 	public bool isSupporting;                                         // Is there a support stream coming from the castle?
-	public int[] upgsPurchased = new int[7];                          // Array holding the number of purchases for all 7 types of upgrades
+	public int[] upgsPurchased = new int[(int)UpgTypes.Count];                          // Array holding the number of purchases for all 7 types of upgrades
 	public GameObject castleCaptureSound;                             // Sound played when a castle changes faction
 	public GameObject archerPrefab;                                   // Prefab for the archers
 	public Transform[] archerSpawnpoints;           									// Spawn transforms for the green faction's 4 archers
@@ -126,7 +126,7 @@ public class Castle : MonoBehaviour {
 			}
 		}
 		StartCoroutine(SetupStartUpgrades());																								// Gradually apply upgrades based on the level selected (LevelStart scene)
-		for (int i = 0; i < 7; i++) {																												// Setup upgrade insignias
+		for (int i = 0; i < (int)UpgTypes.Count; i++) {																												// Setup upgrade insignias
 			SetupUpgradeInsignia ((UpgTypes)i);
 		}
 	}
@@ -154,7 +154,7 @@ public class Castle : MonoBehaviour {
 			}
 			// Preset castles start full, with one knight-count upgrade recorded per type step.
 			knightCount = maxKnightCount;
-			upgsPurchased [5] = startCastleType;
+			upgsPurchased [(int)UpgTypes.KnightCnt] = startCastleType;
 			upgCnt = startCastleType;
 			SetupUpgradeInsignia (UpgTypes.KnightCnt);
 			if (castleTypeIndex == 0) {																														// Filling the empty space on top of the Small Castle sprite with the Archer Sprites (due to the unique sprite shape)

@@ -410,8 +410,8 @@ public partial class LevelGenerator : MonoBehaviour
                     if(goldMines.Contains(i))
                     {
                         castle.isGoldMine      = true;
-                        castle.castleTypeIndex = 6;
-                        castle.startCastleType = 6;
+                        castle.castleTypeIndex = (int)CastleTypes.Gold;
+                        castle.startCastleType = (int)CastleTypes.Gold;
                     }
                     break;
                 }
@@ -1993,23 +1993,23 @@ public partial class LevelGenerator : MonoBehaviour
                     float val = Random.value;
                     if(val < 0.5f)
                     {
-                        castle.startCastleType = 1;
+                        castle.startCastleType = (int)CastleTypes.Medium;
                     }
                     else if(val < 0.7f)
                     {
-                        castle.startCastleType = 2;
+                        castle.startCastleType = (int)CastleTypes.Large;
                     }
                     else if(val < 0.85f)
                     {
-                        castle.startCastleType = 3;
+                        castle.startCastleType = (int)CastleTypes.LargeMake;
                     }
                     else if(val < 0.95f)
                     {
-                        castle.startCastleType = 4;
+                        castle.startCastleType = (int)CastleTypes.MediumFortLargeMake;
                     }
                     else
                     {
-                        castle.startCastleType = 5;
+                        castle.startCastleType = (int)CastleTypes.LargeFortLargeMake;
                     }
                 }
                 // Three 5% rolls give 0 to 3 starting archers.

@@ -213,7 +213,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[0].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.ArcherCnt].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 			}
@@ -237,7 +237,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[1].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.ArcherDmg].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 			}
@@ -261,7 +261,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[2].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.ArcherRng].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 				
@@ -288,7 +288,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[3].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.ArcherFireR].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 			}
@@ -312,7 +312,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[4].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.KnightDmg].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 			}
@@ -336,7 +336,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[5].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.KnightCnt].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 			}
@@ -360,7 +360,7 @@ public class Upgrades : MonoBehaviour
 			}
 			else
 			{
-				applyUpgPos = upgObjs[6].transform.position;
+				applyUpgPos = upgObjs[(int)UpgTypes.KnightHealth].transform.position;
 				needApplyBtnVisible = true;
 				selectedUpg = upg;
 			}
