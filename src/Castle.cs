@@ -375,32 +375,32 @@ public class Castle : MonoBehaviour {
 			bool lowStreamIndexUp = true;
 			bool highStreamIndexUp = true;
 			int cutIndex = index;
-			int direction = 1;
+			int offset = 1;
 			// Search both ways from the estimated index while the knights get closer to the point
 			while (lowStreamIndexUp || highStreamIndexUp) {
-				if (lowStreamIndexUp && index - direction >= 0) {
-					float center1 = Vector2.Distance (cutPoint, knights [index - direction].transform.position);
-					if (center1 < closestDist) {
-						closestDist = center1;
-						cutIndex = index - direction;
+				if (lowStreamIndexUp && index - offset >= 0) {
+					float lowerDist = Vector2.Distance (cutPoint, knights [index - offset].transform.position);
+					if (lowerDist < closestDist) {
+						closestDist = lowerDist;
+						cutIndex = index - offset;
 					} else {
 						lowStreamIndexUp = false;
 					}
 				} else {
 					lowStreamIndexUp = false;
 				}
-				if (highStreamIndexUp && index + direction < knights.Count) {
-					float center2 = Vector2.Distance (cutPoint, knights [index + direction].transform.position);
-					if (center2 < closestDist) {
-						closestDist = center2;
-						cutIndex = index + direction;
+				if (highStreamIndexUp && index + offset < knights.Count) {
+					float upperDist = Vector2.Distance (cutPoint, knights [index + offset].transform.position);
+					if (upperDist < closestDist) {
+						closestDist = upperDist;
+						cutIndex = index + offset;
 					} else {
 						highStreamIndexUp = false;
 					}
 				} else {
 					highStreamIndexUp = false;
 				}
-				direction++;
+				offset++;
 			}
 			if (faction == Factions.Green && Settings.talkOn) {
 				chargeSounds.SetActive (true);
@@ -884,7 +884,7 @@ public class Castle : MonoBehaviour {
 						if (mTransform.childCount > 0) {
 							// The child count is captured first, because reparenting index 0
 							// shrinks the list on each step.
-							for (int i = mTransform.childCount, k = 0; k < i; k++) {
+							for (int childCount = mTransform.childCount, k = 0; k < childCount; k++) {
 								mTransform.GetChild (0).parent = null;
 							}
 						}
@@ -1026,7 +1026,7 @@ public class Castle : MonoBehaviour {
 						if (!streamCasualty) {										// If at least one knight didn't die, then just destroy the stream
 							endHalfKnights.RemoveAt (j);
 							if (mTransform.childCount > 0) {
-								for (int i = mTransform.childCount, k = 0; k < i; k++) {
+								for (int childCount = mTransform.childCount, k = 0; k < childCount; k++) {
 									mTransform.GetChild (0).parent = null;
 								}
 							}
@@ -1227,7 +1227,7 @@ public class Castle : MonoBehaviour {
 				if (mTransform.childCount > 0) {
 					// Children are detached one at a time from index 0, because the count shrinks
 					// while looping.
-					for (int i = mTransform.childCount, k = 0; k < i; k++) {
+					for (int childCount = mTransform.childCount, k = 0; k < childCount; k++) {
 						mTransform.GetChild (0).parent = null;
 					}
 				}
@@ -1539,25 +1539,25 @@ public class Castle : MonoBehaviour {
 		bool lowStreamIndexUp = true;
 		bool highStreamIndexUp = true;
 		int closerStreamIndex = index;
-		int direction = 1;
+		int offset = 1;
 		// Begin checks from the index upwards and downwards as distance from index increases gradually
 		// Continue until both bools are finished since no more values are valid
 		while (lowStreamIndexUp || highStreamIndexUp) {
 			// if previous knights checks has been valid
-			if (lowStreamIndexUp && index - direction >= 0) {
+			if (lowStreamIndexUp && index - offset >= 0) {
 				// calculate the center distance of this knight
-				float center1 = Vector2.Distance (travelledPoint, (Vector2)kStream.knights [index - direction].transform.position);
+				float lowerDist = Vector2.Distance (travelledPoint, (Vector2)kStream.knights [index - offset].transform.position);
 				// check if the calculated knight is inside the range
-				if (Vector2.Distance ((Vector2)kStream.knights [index - direction].transform.position+ diffVector , myTransform.position) <= archerRange * Settings.scaleFactor) {
+				if (Vector2.Distance ((Vector2)kStream.knights [index - offset].transform.position+ diffVector , myTransform.position) <= archerRange * Settings.scaleFactor) {
 					// If current center dist is less than the
 					// previous first dist
-					if (center1 < firstKnightsCenterDist || !firstChecked) {
+					if (lowerDist < firstKnightsCenterDist || !firstChecked) {
 						// check if the knight is alive
-						if (kStream.knights [index - direction].health > 0) {
+						if (kStream.knights [index - offset].health > 0) {
 							// switch the distance value
-							firstKnightsCenterDist = center1;
+							firstKnightsCenterDist = lowerDist;
 							// set the inductive first index value
-							closerStreamIndex = index - direction;
+							closerStreamIndex = index - offset;
 							firstChecked = true;
 						}
 					} else {// this lead to linear arrangement of the knights by their distance
@@ -1568,15 +1568,15 @@ public class Castle : MonoBehaviour {
 				lowStreamIndexUp = false;
 			}
 			// same process as in the previous if else for the other direction
-			if (highStreamIndexUp && index + direction < kStream.knights.Count) {
-				float center2 = 
-					Vector2.Distance (travelledPoint, (Vector2)kStream.knights [index + direction].transform.position);
-				if (Vector2.Distance ((Vector2)kStream.knights [index + direction].transform.position, myTransform.position) <= archerRange * Settings.scaleFactor) {
-					if (center2 < firstKnightsCenterDist
+			if (highStreamIndexUp && index + offset < kStream.knights.Count) {
+				float upperDist = 
+					Vector2.Distance (travelledPoint, (Vector2)kStream.knights [index + offset].transform.position);
+				if (Vector2.Distance ((Vector2)kStream.knights [index + offset].transform.position, myTransform.position) <= archerRange * Settings.scaleFactor) {
+					if (upperDist < firstKnightsCenterDist
 						|| !firstChecked) {
-						if (kStream.knights [index + direction].health > 0) {
-							firstKnightsCenterDist = center2;
-							closerStreamIndex = index + direction;
+						if (kStream.knights [index + offset].health > 0) {
+							firstKnightsCenterDist = upperDist;
+							closerStreamIndex = index + offset;
 							firstChecked = true;
 						}
 					} else {
@@ -1586,7 +1586,7 @@ public class Castle : MonoBehaviour {
 			} else {
 				highStreamIndexUp = false;
 			}
-			direction++;
+			offset++;
 		}
 		// -1 means no living knight in range was found, and the caller then idles the archer.
 		if (!firstChecked) {
@@ -1668,16 +1668,16 @@ public class Castle : MonoBehaviour {
 		bool lowStreamIndexUp = true;
 		bool highStreamIndexUp = true;
 		int closerStreamIndex = index;
-		int direction = 1;
+		int offset = 1;
 		while (lowStreamIndexUp || highStreamIndexUp) {
-			if (lowStreamIndexUp && index - direction >= 0) {
-				float center1 = 
-					Vector2.Distance (hitPos, (Vector2)knightStream.knights [index - direction].transform.position);
-				if (center1 <= arrowHitRadius) {
-					if (center1 < firstKnightDist || !firstChecked) {
-						if (knightStream.knights [index - direction].health > 0) {
-							firstKnightDist = center1;
-							closerStreamIndex = index - direction;
+			if (lowStreamIndexUp && index - offset >= 0) {
+				float lowerDist = 
+					Vector2.Distance (hitPos, (Vector2)knightStream.knights [index - offset].transform.position);
+				if (lowerDist <= arrowHitRadius) {
+					if (lowerDist < firstKnightDist || !firstChecked) {
+						if (knightStream.knights [index - offset].health > 0) {
+							firstKnightDist = lowerDist;
+							closerStreamIndex = index - offset;
 							firstChecked = true;
 						}
 					} else {
@@ -1689,15 +1689,15 @@ public class Castle : MonoBehaviour {
 			} else {
 				lowStreamIndexUp = false;
 			}
-			if (highStreamIndexUp && index + direction < knightStream.knights.Count) {
-				float center2 = 
-					Vector2.Distance (hitPos, (Vector2)knightStream.knights [index + direction].transform.position);
-				if (center2 <= arrowHitRadius) {
-					if (center2 < firstKnightDist
+			if (highStreamIndexUp && index + offset < knightStream.knights.Count) {
+				float upperDist = 
+					Vector2.Distance (hitPos, (Vector2)knightStream.knights [index + offset].transform.position);
+				if (upperDist <= arrowHitRadius) {
+					if (upperDist < firstKnightDist
 						|| !firstChecked) {
-						if (knightStream.knights [index + direction].health > 0) {
-							firstKnightDist = center2;
-							closerStreamIndex = index + direction;
+						if (knightStream.knights [index + offset].health > 0) {
+							firstKnightDist = upperDist;
+							closerStreamIndex = index + offset;
 							firstChecked = true;
 						}
 					} else {
@@ -1709,7 +1709,7 @@ public class Castle : MonoBehaviour {
 			} else {
 				highStreamIndexUp = false;
 			}
-			direction++;
+			offset++;
 		}
 		// A miss leaves the archer's target unchanged.
 		if (!firstChecked) {

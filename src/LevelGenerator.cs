@@ -257,7 +257,7 @@ public partial class LevelGenerator : MonoBehaviour
                 GameObject strm = new GameObject(i.ToString());
                 strm.transform.position = pos;
                 strm.transform.parent = envRoot.transform;
-                bool exitNoAllSpace = false;
+                bool blockedAhead = false;
                 float lastRotationZ = rotationZ;
                 while(true)
                 {
@@ -299,11 +299,11 @@ public partial class LevelGenerator : MonoBehaviour
                     // index is reused and it is regenerated.
                     if(Physics2D.Raycast(pos - (Vector2)streamPart.up * 0.4f, -streamPart.up, 3.0f, 1 << LayerMask.NameToLayer("Obstacle")))
                     {
-                        exitNoAllSpace = true;
+                        blockedAhead = true;
                         break;
                     }
                 }
-                if(exitNoAllSpace)
+                if(blockedAhead)
                 {
                     // The lists are trimmed together so streamparts and streampartcoll stay
                     // aligned with the root names.
@@ -329,18 +329,18 @@ public partial class LevelGenerator : MonoBehaviour
             // goldmin array
             List<Transform> castles         = new List<Transform>();
             List<int> goldMines             = new List<int>();
-            List<int> goldMinesValues       = new List<int>();
+            List<int> freeSites             = new List<int>();
             // Indices 0 to n-1 over castles plus gold mines. Gold-mine slots are drawn from this
             // pool without repeats, and what remains is later used for owner starts.
             for(int i = 0; i < numOfCastles + numOfGoldMines; i++)
             {
-                goldMinesValues.Add(i);
+                freeSites.Add(i);
             }
             while(goldMines.Count < numOfGoldMines)
             {
-                int goldMine = goldMinesValues[Random.Range(0, goldMinesValues.Count)];
+                int goldMine = freeSites[Random.Range(0, freeSites.Count)];
                 goldMines.Add(goldMine);
-                goldMinesValues.Remove(goldMine);
+                freeSites.Remove(goldMine);
             }
             
             for(int i = 0; i < numOfCastles + numOfGoldMines; i++)
@@ -486,7 +486,7 @@ public partial class LevelGenerator : MonoBehaviour
             tempTime                 = Time.realtimeSinceStartup;
             // mountains
             List<Transform> mountains = new List<Transform>();
-            float smthng              = 0.5f;
+            float mountainGap         = 0.5f;
             for(int i = 0; i < numOfMountains;)
             {
                 bool hasCollision = false;
@@ -498,7 +498,7 @@ public partial class LevelGenerator : MonoBehaviour
                     if(Random.Range(0f, 1f) < 0.85f)
                     {
 
-                        float intDis = Random.Range((smthng)*rndScl, (smthng + 0.5f)*rndScl);
+                        float intDis = Random.Range((mountainGap)*rndScl, (mountainGap + 0.5f)*rndScl);
                         Vector2 intPos = (Vector2)mountains[i-1].position;
                         Vector2 moveDir = new Vector2(Random.Range(-1f, 1f), Random.Range(-1f, 1f));
                         // The normalized direction has length 1, so the clamp gives exactly
@@ -622,7 +622,7 @@ public partial class LevelGenerator : MonoBehaviour
                 foreach(Transform mountain in mountains)
                 {
                     // Mountains may overlap, but not closer than 0.5 times the scale.
-                    if(Vector2.Distance(mountain.position, pos) < (smthng) * rndScl)
+                    if(Vector2.Distance(mountain.position, pos) < (mountainGap) * rndScl)
                     {
                         hasCollision = true;
                         break;
@@ -662,11 +662,11 @@ public partial class LevelGenerator : MonoBehaviour
             {
                 bool hasCollision = false;
                 pos = new Vector3(Random.Range(-envArea.x, envArea.x), Random.Range(-envArea.y, envArea.y), 0f);
-                foreach(Transform mountain in grass)
+                foreach(Transform clump in grass)
                 {
                     // Grass clumps stay at least 0.8 apart. There is no check against streams or
                     // castles.
-                    if(Vector2.Distance(mountain.position, pos) < 0.8f)
+                    if(Vector2.Distance(clump.position, pos) < 0.8f)
                     {
                         hasCollision = true;
                         break;
@@ -1295,23 +1295,23 @@ public partial class LevelGenerator : MonoBehaviour
                 connectedCastles.Add(new List<int>());
                 for(int y = 0; y < castles.Count; y++)
                 {
-                    bool exitNoObstacle = true;
+                    bool noObstacle = true;
                     // Castles already placed in this area are skipped, so each direct line is
                     // tested once per area.
                     if(x != y && !connectedCastles[nr].Contains(y))
                     {
                         Vector2 path     = castles[y].position - castles[x].position;
-                        float distToX    = path.magnitude;
-                        RaycastHit2D[] hits = Physics2D.RaycastAll(castles[x].position, path.normalized, distToX, 1 << LayerMask.NameToLayer("Obstacle"));
+                        float dist       = path.magnitude;
+                        RaycastHit2D[] hits = Physics2D.RaycastAll(castles[x].position, path.normalized, dist, 1 << LayerMask.NameToLayer("Obstacle"));
                         foreach(RaycastHit2D h in hits)
                         {
                             if(h.collider != null)
                             {
-                                exitNoObstacle = false;
+                                noObstacle = false;
                                 break;
                             }
                         }
-                        if(exitNoObstacle)
+                        if(noObstacle)
                         {
                             connectedCastles[nr].Add(y);    
                         }
@@ -1321,7 +1321,7 @@ public partial class LevelGenerator : MonoBehaviour
                         connectedCastles[nr].Add(y);  
                     }
                 }
-                bool exitNoArea = false;
+                bool mergedIntoEarlier = false;
                 for(int i = 0; i < connectedCastles[nr].Count; i++)
                 {
                     // nr is always the last list, and Count - 1 leaves it out. If it shares a
@@ -1340,14 +1340,14 @@ public partial class LevelGenerator : MonoBehaviour
                             }
                             connectedCastles.RemoveAt(nr);
                             nr--;
-                            exitNoArea = true;
+                            mergedIntoEarlier = true;
                         }
-                        if(exitNoArea)
+                        if(mergedIntoEarlier)
                         {
                             break;
                         }
                     }
-                    if(exitNoArea)
+                    if(mergedIntoEarlier)
                     {
                         break;
                     }
@@ -1386,22 +1386,22 @@ public partial class LevelGenerator : MonoBehaviour
                             // Every candidate line starts at the first castle in area i. Each area
                             // is linked from that one representative only.
                             Vector2 path        = castles[j].position - castles[connectedCastles[i][0]].position;
-                            float distToX       = path.magnitude;
-                            RaycastHit2D[] hits = Physics2D.RaycastAll(castles[connectedCastles[i][0]].position, path.normalized, distToX, 1 << LayerMask.NameToLayer("Obstacle"));
-                            RaycastHit2D[] hits2 = Physics2D.RaycastAll(castles[j].position, -path.normalized, distToX, 1 << LayerMask.NameToLayer("Obstacle"));
-                            bool exitObstacleHit = false;
-                            bool exitOtherHit    = false;
+                            float dist          = path.magnitude;
+                            RaycastHit2D[] hits = Physics2D.RaycastAll(castles[connectedCastles[i][0]].position, path.normalized, dist, 1 << LayerMask.NameToLayer("Obstacle"));
+                            RaycastHit2D[] hits2 = Physics2D.RaycastAll(castles[j].position, -path.normalized, dist, 1 << LayerMask.NameToLayer("Obstacle"));
+                            bool streamHit        = false;
+                            bool otherObstacleHit = false;
                             foreach (RaycastHit2D h in hits)
                             {
                                 if (h.collider != null)
                                 {
                                     if (h.collider.name == "Stream")
                                     {
-                                        exitObstacleHit = true;
+                                        streamHit = true;
                                     }
                                     else
                                     {
-                                        exitOtherHit = true;
+                                        otherObstacleHit = true;
                                         break;
                                     }
 
@@ -1414,7 +1414,7 @@ public partial class LevelGenerator : MonoBehaviour
                             
                             // A bridge is only tried when the direct line crosses streams and
                             // nothing else. Any other obstacle on the line rules this pair out.
-                            if (exitObstacleHit && !exitOtherHit)
+                            if (streamHit && !otherObstacleHit)
                             {
                                 
                                 for (int k = 0; k < hits.Length; k++)
@@ -1424,7 +1424,7 @@ public partial class LevelGenerator : MonoBehaviour
                                     // stream part and the grandparent is the stream root. Checking
                                     // the root allows only one bridge per stream for this castle
                                     // pair.
-                                    bool exitUtilized = alreadyUtilized.Contains(hits[k].transform.parent.parent);
+                                    bool streamUtilized = alreadyUtilized.Contains(hits[k].transform.parent.parent);
 
 
                                     // When the ray passes two colliders of the same stream in a
@@ -1435,7 +1435,7 @@ public partial class LevelGenerator : MonoBehaviour
                                         bridgePos = hits[k].point + (hits2[hits2.Length - 1 - (k + 1)].point - hits[k].point) * 0.5f;
                                     }
 
-                                    if (!exitUtilized)
+                                    if (!streamUtilized)
                                     {
 
                                         // A recorded bridge place within 0.45 of this spot means
@@ -1521,7 +1521,7 @@ public partial class LevelGenerator : MonoBehaviour
             for (int i = 0; i < streampartcoll.Count; i++)
             {
                 PolygonCollider2D curStreamColl = null;
-                bool exitContinueFlaf           = false;
+                bool continueFromPrevBridge     = false;
                 for (int j = 0; j < streampartcoll[i].Count; j++)
                 {
                     Transform strmPart = streamparts[i][j];
@@ -1559,9 +1559,9 @@ public partial class LevelGenerator : MonoBehaviour
                             float errVal = 0.1f;
                             // True when the part's start point lies outside the bridge rectangle,
                             // which is widened by errVal on every side.
-                            bool exitPointInsideBridge = (strmPart.position.x < (topLeft.position.x - errVal) || strmPart.position.x > (topRight.position.x + errVal) || strmPart.position.y < (bottomLeft.position.y - errVal) || strmPart.position.y > (topLeft.position.y + errVal));
+                            bool startOutsideBridge = (strmPart.position.x < (topLeft.position.x - errVal) || strmPart.position.x > (topRight.position.x + errVal) || strmPart.position.y < (bottomLeft.position.y - errVal) || strmPart.position.y > (topLeft.position.y + errVal));
                             // The same test for the part's end point.
-                            bool exitPointInsideBridgeEnd = (strmPartEnd.position.x < (topLeft.position.x - errVal) || strmPartEnd.position.x > (topRight.position.x + errVal) || strmPartEnd.position.y < (bottomLeft.position.y - errVal) || strmPartEnd.position.y > (topLeft.position.y + errVal));
+                            bool endOutsideBridge = (strmPartEnd.position.x < (topLeft.position.x - errVal) || strmPartEnd.position.x > (topRight.position.x + errVal) || strmPartEnd.position.y < (bottomLeft.position.y - errVal) || strmPartEnd.position.y > (topLeft.position.y + errVal));
                             curBridge.RotateAround(Vector3.zero, Vector3.forward, rZVal);
                             strmPart.RotateAround(Vector3.zero, Vector3.forward, rZVal);
 
@@ -1573,7 +1573,7 @@ public partial class LevelGenerator : MonoBehaviour
                                 curBridge.localEulerAngles = curBridge.localEulerAngles + new Vector3(0, 0, 180f);
                             }
 
-                            if (exitPointInsideBridge)
+                            if (startOutsideBridge)
                             {
                                 // The water between the previous cut, or the part start, and this
                                 // bridge gets its own polygon.
@@ -1583,12 +1583,12 @@ public partial class LevelGenerator : MonoBehaviour
                                 // The previous cut is either an earlier bridge on this part or the
                                 // last bridge of the previous part when a bridge straddled the
                                 // joint.
-                                if (k > 0 || exitContinueFlaf)
+                                if (k > 0 || continueFromPrevBridge)
                                 {
 
 
                                     Transform prevBridge = null;
-                                    if (exitContinueFlaf)
+                                    if (continueFromPrevBridge)
                                     {
                                         prevBridge = streampartcoll[i][j - 1][streampartcoll[i][j - 1].Count - 1];
                                     }
@@ -1626,7 +1626,7 @@ public partial class LevelGenerator : MonoBehaviour
                                         complPathPoint5 = (Vector2)strmPartInner.InverseTransformPoint(complPathPoint5);
                                         newStreamColl.SetPath(0, new Vector2[] { complPathPoint2, complPathPoint3, complPathPoint4, complPathPoint5 });
                                     }
-                                    exitContinueFlaf = false;
+                                    continueFromPrevBridge = false;
                                 }
                                 else
                                 {
@@ -1666,20 +1666,20 @@ public partial class LevelGenerator : MonoBehaviour
                                         // The previous part had no polygon yet, so its box is
                                         // swapped for one that runs from this bridge back to that
                                         // part's start.
-                                        Transform nextStreamCuthPart = streamparts[i][j-1];
-                                        Transform nextStreamPartInner = nextStreamCuthPart.Find("Stream");
-                                        RemoveBoxCollider(nextStreamPartInner);
-                                        PolygonCollider2D nextStreamColl = nextStreamPartInner.gameObject.AddComponent<PolygonCollider2D>();
-                                        Vector2[] nextBridgeCollPath = new Vector2[4];
-                                        nextBridgeCollPath[0] = (Vector2)topRight.position + ((Vector2)bottomRight.position - (Vector2)topRight.position) * 0.5f - (Vector2)curBridge.up * (collSizeX * 0.25f);
-                                        nextBridgeCollPath[1] = nextBridgeCollPath[0] + (Vector2)curBridge.up * (collSizeX * 0.5f);
-                                        nextBridgeCollPath[2] = (Vector2)(nextStreamCuthPart.position - nextStreamCuthPart.right * 0.05f * scaleM);
-                                        nextBridgeCollPath[3] = (Vector2)(nextStreamCuthPart.position + nextStreamCuthPart.right * 0.05f * scaleM);
-                                        nextBridgeCollPath[0] = (Vector2)nextStreamPartInner.InverseTransformPoint(nextBridgeCollPath[0]);
-                                        nextBridgeCollPath[1] = (Vector2)nextStreamPartInner.InverseTransformPoint(nextBridgeCollPath[1]);
-                                        nextBridgeCollPath[2] = (Vector2)nextStreamPartInner.InverseTransformPoint(nextBridgeCollPath[2]);
-                                        nextBridgeCollPath[3] = (Vector2)nextStreamPartInner.InverseTransformPoint(nextBridgeCollPath[3]);
-                                        nextStreamColl.SetPath(0, nextBridgeCollPath);
+                                        Transform prevStreamPart = streamparts[i][j-1];
+                                        Transform prevStreamPartInner = prevStreamPart.Find("Stream");
+                                        RemoveBoxCollider(prevStreamPartInner);
+                                        PolygonCollider2D prevStreamColl = prevStreamPartInner.gameObject.AddComponent<PolygonCollider2D>();
+                                        Vector2[] prevCollPath = new Vector2[4];
+                                        prevCollPath[0] = (Vector2)topRight.position + ((Vector2)bottomRight.position - (Vector2)topRight.position) * 0.5f - (Vector2)curBridge.up * (collSizeX * 0.25f);
+                                        prevCollPath[1] = prevCollPath[0] + (Vector2)curBridge.up * (collSizeX * 0.5f);
+                                        prevCollPath[2] = (Vector2)(prevStreamPart.position - prevStreamPart.right * 0.05f * scaleM);
+                                        prevCollPath[3] = (Vector2)(prevStreamPart.position + prevStreamPart.right * 0.05f * scaleM);
+                                        prevCollPath[0] = (Vector2)prevStreamPartInner.InverseTransformPoint(prevCollPath[0]);
+                                        prevCollPath[1] = (Vector2)prevStreamPartInner.InverseTransformPoint(prevCollPath[1]);
+                                        prevCollPath[2] = (Vector2)prevStreamPartInner.InverseTransformPoint(prevCollPath[2]);
+                                        prevCollPath[3] = (Vector2)prevStreamPartInner.InverseTransformPoint(prevCollPath[3]);
+                                        prevStreamColl.SetPath(0, prevCollPath);
                                     }
                                 }
                                 curStreamColl = null;
@@ -1688,7 +1688,7 @@ public partial class LevelGenerator : MonoBehaviour
                             // part end is closed off.
                             if(k == streampartcoll[i][j].Count - 1)
                             {
-                                if (exitPointInsideBridgeEnd)
+                                if (endOutsideBridge)
                                 {
                                     PolygonCollider2D newStreamColl = strmPartInner.gameObject.AddComponent<PolygonCollider2D>();
 
@@ -1710,11 +1710,11 @@ public partial class LevelGenerator : MonoBehaviour
                                 }
                                 // True when the part end lies inside the last bridge. The next
                                 // part's collider must then start from this bridge.
-                                exitContinueFlaf = !exitPointInsideBridgeEnd;
+                                continueFromPrevBridge = !endOutsideBridge;
                             }
                         }
                     }
-                    else if(exitContinueFlaf)
+                    else if(continueFromPrevBridge)
                     {
                         RemoveBoxCollider(strmPartInner);
                         PolygonCollider2D newStreamColl = strmPartInner.gameObject.AddComponent<PolygonCollider2D>();
@@ -1735,7 +1735,7 @@ public partial class LevelGenerator : MonoBehaviour
                         complPathPoint3 = (Vector2)strmPartInner.InverseTransformPoint(complPathPoint3);
                         newStreamColl.SetPath(0, new Vector2[] { complPathPoint0, complPathPoint1, complPathPoint2, complPathPoint3 });
 
-                        exitContinueFlaf = false;
+                        continueFromPrevBridge = false;
                     }
                 }
             }
@@ -1757,14 +1757,14 @@ public partial class LevelGenerator : MonoBehaviour
                 }
                 Vector3 angles    = b.localEulerAngles;
                 Vector3 sAngles   = angles;
-                bool exitPillars  = false;
-                float xOffset     = 0f;
-                float yOffset     = 0f;
-                Vector2 bpStart     = b.up;
+                bool placePillars = false;
+                float upOffset    = 0f;
+                float downOffset  = 0f;
+                Vector2 upBeforeTilt = b.up;
                 // The 47.5 tilt about x changes how the z rotation looks on screen. The angle
                 // between the old and new up axes is added or removed to compensate.
                 b.localEulerAngles = new Vector3(47.5f, 0f, angles.z);
-                float relativeRot       = Vector2.Angle(bpStart, b.up);
+                float relativeRot       = Vector2.Angle(upBeforeTilt, b.up);
                 if(angles.z > 90f)
                 {
                     b.localEulerAngles      = new Vector3(47.5f, 0f, b.localEulerAngles.z + relativeRot);
@@ -1779,30 +1779,30 @@ public partial class LevelGenerator : MonoBehaviour
                 // get no pillars.
                 if(angles.z <= 45f && angles.z >= 25f)
                 {
-                    exitPillars = true;
-                    xOffset     = 0.53f;
-                    yOffset     = 0.18f;
+                    placePillars = true;
+                    upOffset    = 0.53f;
+                    downOffset  = 0.18f;
                 }
                 else if(angles.z >= 135f && angles.z <= 155f)
                 {
-                    exitPillars = true;
-                    xOffset     = 0.1f;
-                    yOffset     = 0.49f;
+                    placePillars = true;
+                    upOffset    = 0.1f;
+                    downOffset  = 0.49f;
                 }
                 else if(angles.z > 45f && angles.z < 135f)
                 {
-                    exitPillars = true;
+                    placePillars = true;
                     // Near-vertical bridges below 115 use equal offsets and shorter pillars.
                     if(angles.z < 115f)
                     {
-                        xOffset     = 0.325f;
-                        yOffset     = 0.325f;
+                        upOffset    = 0.325f;
+                        downOffset  = 0.325f;
                         decrease = true;
                     }
                     else
                     {
-                        xOffset     = 0.18f;
-                        yOffset     = 0.42f;
+                        upOffset    = 0.18f;
+                        downOffset  = 0.42f;
                     }
                 }
                 Vector2 v = Vector2.zero;
@@ -1821,10 +1821,10 @@ public partial class LevelGenerator : MonoBehaviour
                         b.position -= bp.up * 0.12f;
                     }
                 }
-                if(exitPillars)
+                if(placePillars)
                 {
-                    GameObject pillarU = Instantiate(pillarPrefab, b.position + b.up.normalized * xOffset, Quaternion.identity);
-                    GameObject pillarD = Instantiate(pillarPrefab, b.position - b.up.normalized * yOffset, Quaternion.identity);
+                    GameObject pillarU = Instantiate(pillarPrefab, b.position + b.up.normalized * upOffset, Quaternion.identity);
+                    GameObject pillarD = Instantiate(pillarPrefab, b.position - b.up.normalized * downOffset, Quaternion.identity);
                     pillarU.name = "Pillar";
                     pillarD.name = "Pillar";
                     if(decrease)
@@ -1846,12 +1846,12 @@ public partial class LevelGenerator : MonoBehaviour
                 connectedCastles.Add(new List<int>());
                 for(int j = 0; j < castles.Count; j++)
                 {
-                    bool exitNoObstacle = true;
+                    bool noObstacle = true;
                     if(i != j && !connectedCastles[nr].Contains(j))
                     {
                         Vector2 path     = castles[j].position - castles[i].position;
-                        float distToX    = path.magnitude;
-                        RaycastHit2D[] hits = Physics2D.RaycastAll(castles[i].position, path.normalized, distToX, 1 << LayerMask.NameToLayer("Obstacle"));
+                        float dist       = path.magnitude;
+                        RaycastHit2D[] hits = Physics2D.RaycastAll(castles[i].position, path.normalized, dist, 1 << LayerMask.NameToLayer("Obstacle"));
                         foreach(RaycastHit2D h in hits)
                         {
                             if(h.collider != null)
@@ -1863,7 +1863,7 @@ public partial class LevelGenerator : MonoBehaviour
                                 {
                                     doRegenerate = true;
                                 }
-                                exitNoObstacle = false;
+                                noObstacle = false;
                                 break;
                             }
                         }
@@ -1871,7 +1871,7 @@ public partial class LevelGenerator : MonoBehaviour
                         {
                             break;
                         }
-                        if(exitNoObstacle)
+                        if(noObstacle)
                         {
                             connectedCastles[nr].Add(j);    
                         }
@@ -1885,7 +1885,7 @@ public partial class LevelGenerator : MonoBehaviour
                 {
                     break;
                 }
-                bool exitNoArea = false;
+                bool mergedIntoEarlier = false;
                 for(int k = 0; k < connectedCastles[nr].Count; k++)
                 {
                     for(int l = 0; l < connectedCastles.Count - 1; l++)
@@ -1901,14 +1901,14 @@ public partial class LevelGenerator : MonoBehaviour
                             }
                             connectedCastles.RemoveAt(nr);
                             nr--;
-                            exitNoArea = true;
+                            mergedIntoEarlier = true;
                         }
-                        if(exitNoArea)
+                        if(mergedIntoEarlier)
                         {
                             break;
                         }
                     }
-                    if(exitNoArea)
+                    if(mergedIntoEarlier)
                     {
                         break;
                     }
@@ -1939,15 +1939,15 @@ public partial class LevelGenerator : MonoBehaviour
             }
 
             // spawn AIs
-            bool enoughAIoptions    = (goldMinesValues.Count >= (numOfAIs + 1) * 2);
+            bool enoughAIoptions    = (freeSites.Count >= (numOfAIs + 1) * 2);
             bool gmCastleAlreadyGen = false;
             // The last pass, i == numOfAIs, places the player. Earlier passes place AIs.
             for (int i = 0; i <= numOfAIs; i++)
             {
                 // Starts are drawn without replacement from the castles left after gold mines were
                 // chosen, so no owner starts on a gold mine or on another owner's castle.
-                int aiInitialCastle = goldMinesValues[Random.Range(0, goldMinesValues.Count)];
-                goldMinesValues.Remove(aiInitialCastle);
+                int aiInitialCastle = freeSites[Random.Range(0, freeSites.Count)];
+                freeSites.Remove(aiInitialCastle);
                 bool gmPatchCastle     = false;
                 int aiPatchCastle      = 0;
                 // An owner sometimes gets a second starting castle. The player's 5% roll only
@@ -1955,8 +1955,8 @@ public partial class LevelGenerator : MonoBehaviour
                 if((i < numOfAIs && enoughAIoptions && Random.value < 0.05f) || (i == numOfAIs && gmCastleAlreadyGen && Random.value < 0.05f))
                 {
                     gmPatchCastle = true;
-                    aiPatchCastle = goldMinesValues[Random.Range(0, goldMinesValues.Count)];
-                    goldMinesValues.Remove(aiPatchCastle);
+                    aiPatchCastle = freeSites[Random.Range(0, freeSites.Count)];
+                    freeSites.Remove(aiPatchCastle);
                 }
                 if(i < numOfAIs) // spawn AI
                 {
@@ -1983,9 +1983,9 @@ public partial class LevelGenerator : MonoBehaviour
             }
 
             // spawn castles with castletype
-            for(int i = 0; i < goldMinesValues.Count; i++)
+            for(int i = 0; i < freeSites.Count; i++)
             {
-                Castle castle = castles[goldMinesValues[i]].Find("castle").GetComponent<Castle>();
+                Castle castle = castles[freeSites[i]].Find("castle").GetComponent<Castle>();
                 // Only 10% get a start type. Within those, types 1 to 5 come out at 50%, 20%, 15%,
                 // 10% and 5%.
                 if(Random.value < 0.1f)

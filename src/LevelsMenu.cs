@@ -52,10 +52,10 @@ public class LevelsMenu : MonoBehaviour {
 			for(int r = 0 ; r < rowCnt ; r ++){
 				for(int i = 0 ; i < btnsOnRowCnt ; i ++){
 					GameObject obj = Instantiate(levelButton , spawnPos.position + new Vector3((btnW+offset)*i ,-(btnH+offset)*r , 0), Quaternion.identity);
-					DisplayNumber num2 = obj.transform.Find("DisplayNumber").GetComponent<DisplayNumber>();
+					DisplayNumber displayNumber = obj.transform.Find("DisplayNumber").GetComponent<DisplayNumber>();
 					// Detaching and reattaching the number resets its parent link.
-					num2.transform.parent = null;
-					num2.transform.parent = obj.transform;
+					displayNumber.transform.parent = null;
+					displayNumber.transform.parent = obj.transform;
 					LevelButton s = obj.GetComponent<LevelButton>();
 					s.levelNumber = num;
 					s.buyFullVersion = buyFullVersion;
