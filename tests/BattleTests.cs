@@ -186,7 +186,7 @@ public class BattleTests
 		c[0].AddArcher();
 		c[1].knightCount = 50;
 		c[1].CreateKnightStream(c[0].gameObject);
-		KnightStream stream = c[1].knightStreams[0];
+		Assert.NotEmpty(c[1].knightStreams);
 		bool shot = false;
 		for (int i = 0; i < 150; i++)
 		{

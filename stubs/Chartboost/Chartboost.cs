@@ -19,8 +19,6 @@ namespace ChartboostSDK
 		public string name { get; }
 
 		private CBLocation(string name) { this.name = name; }
-
-		public override string ToString() => name;
 	}
 
 	public static class Chartboost

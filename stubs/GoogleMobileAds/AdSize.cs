@@ -3,12 +3,8 @@ namespace GoogleMobileAds.Api
 {
 	public sealed class AdSize
 	{
-		public static readonly AdSize SmartBanner = new AdSize("SmartBanner");
+		public static readonly AdSize SmartBanner = new AdSize();
 
-		private readonly string name;
-
-		private AdSize(string name) { this.name = name; }
-
-		public override string ToString() => name;
+		private AdSize() { }
 	}
 }

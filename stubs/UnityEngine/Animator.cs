@@ -98,7 +98,7 @@ namespace UnityEngine
 			holding = false;
 		}
 
-		bool Holds(AnimatorClip c) => c.parameter == null ? false : triggers.Contains(c.parameter) || (parameters.TryGetValue(c.parameter, out int v) && v == c.value);
+		bool Holds(AnimatorClip c) => c.parameter != null && (triggers.Contains(c.parameter) || (parameters.TryGetValue(c.parameter, out int v) && v == c.value));
 
 		static void StepAll()
 		{

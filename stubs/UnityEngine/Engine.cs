@@ -38,7 +38,7 @@ namespace UnityEngine
 		public static void Quit() { quitRequested = true; Host.RequestQuit(); }
 	}
 
-	/// <summary>Kept in a text file (one "key type value" line each) so saves last between runs.</summary>
+	/// <summary>Kept in a text file (one "key, tab, value" line each) so saves last between runs.</summary>
 	public static class PlayerPrefs
 	{
 		static string file;
@@ -96,8 +96,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 1280;
-		public static int height { get; set; } = 720;
+		public static int width { get; } = 1280;
+		public static int height { get; } = 720;
 	}
 
 	/// <summary>An orthographic camera looking along +z, without rotation.</summary>
@@ -132,7 +132,6 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Sprite() { }
 		public Sprite(string name) { this.name = name; }
 	}
 
@@ -144,7 +143,7 @@ namespace UnityEngine
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 		public int sortingOrder { get => order; set => order = value; }
 		public string sortingLayerName { get => layerName; set => layerName = value; }
-		public int sortingLayerID { get => SortingLayer.NameToID(layerName); set => layerName = SortingLayer.IDToName(value); }
+		public int sortingLayerID => SortingLayer.NameToID(layerName);
 		/// <summary>Blank art: a unit square around the object's position, scaled by it.</summary>
 		public Bounds bounds => new Bounds(transform.position, new Vector3(Math.Abs(transform.lossyScale.x), Math.Abs(transform.lossyScale.y), 0));
 	}
@@ -165,7 +164,6 @@ namespace UnityEngine
 			if (!names.Contains(name)) names.Add(name);
 			return names.IndexOf(name);
 		}
-		internal static string IDToName(int id) => id >= 0 && id < names.Count ? names[id] : "Default";
 	}
 
 	/// <summary>Text placed in viewport space (0..1) by its transform's position.</summary>
@@ -173,17 +171,14 @@ namespace UnityEngine
 	{
 		[SerializeField] string shown = "";
 		[SerializeField] int size = 12;
-		[SerializeField] Color tint = Color.white;
 		public string text { get => shown; set => shown = value; }
 		public int fontSize { get => size; set => size = value; }
-		public Color color { get => tint; set => tint = value; }
 	}
 
 	public class AudioClip : Object
 	{
 		[SerializeField] float seconds;
 		public float length => seconds;
-		public AudioClip() { }
 		public AudioClip(string name, float length) { this.name = name; seconds = length; }
 	}
 

@@ -1,4 +1,4 @@
-// The slips of issue 7, through the game's classes: castles and a GameMaster placed from the example's
+// Game rules, through the game's classes: castles and a GameMaster placed from the example's
 // prefabs in an idle BaseScene, in LevelGenerator's order (castles first, then the GameMaster, then a frame
 // for the castles' Start).
 using System;
@@ -7,7 +7,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-public class SlipTests
+public class GameRuleTests
 {
 	/// <summary>BaseScene with nothing to generate (no level flag set) and the permanent objects.</summary>
 	static void EmptyBaseScene()
