@@ -248,9 +248,9 @@ namespace Example
 			GameObject panel = Obj("Upgrades", parent).Z(-2).Inactive();
 			Transform t = panel.transform;
 			string[] names = Enum.GetNames(typeof(UpgTypes)).Take((int)UpgTypes.Count).ToArray();
-			var stages = new Upgrade[(int)UpgTypes.Count][];
-			GameObject[] upg = new GameObject[(int)UpgTypes.Count], gray = new GameObject[(int)UpgTypes.Count], locks = new GameObject[(int)UpgTypes.Count], prices = new GameObject[(int)UpgTypes.Count];
-			for (int i = 0; i < (int)UpgTypes.Count; i++)
+			var stages = new Upgrade[names.Length][];
+			GameObject[] upg = new GameObject[names.Length], gray = new GameObject[names.Length], locks = new GameObject[names.Length], prices = new GameObject[names.Length];
+			for (int i = 0; i < names.Length; i++)
 			{
 				int n = i;
 				Transform col = Obj(names[i], t, (i - 3) * 0.9f, 0).transform;
